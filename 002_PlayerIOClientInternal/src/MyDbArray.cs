@@ -1,0 +1,13 @@
+namespace PlayerIOClient.Internal
+{
+	internal class MyDbArray : DatabaseArray
+	{
+		/// <summary>
+		/// Wraps an existing int-indexed core.
+		/// </summary>
+		public MyDbArray(CoreDatabase<int> core)
+			: base(core)
+		{
+		}
+	}
+}
