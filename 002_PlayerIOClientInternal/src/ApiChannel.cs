@@ -96,7 +96,7 @@ namespace PlayerIOClient.Internal
         {
             if (typeof(E) == typeof(PlayerIOError))
             {
-                ErrorMessage error = Message.Deserialize<ErrorMessage>(errorStream);
+                ErrorMessage error = MessageSerializer.Deserialize<ErrorMessage>(errorStream);
                 // The wire code is cast to ErrorCode without a range check, so a number the enum
                 // does not name still produces an error that carries the raw value.
                 return new PlayerIOError((ErrorCode)error.ErrorCode, error.Message) as E;
@@ -104,7 +104,7 @@ namespace PlayerIOClient.Internal
             else if (typeof(E) == typeof(PlayerIORegistrationError))
             {
                 // Any of the four per-input messages can be null when the reply left it out.
-                var error = Message.Deserialize<Dnet_RegistrationError>(errorStream);
+                var error = MessageSerializer.Deserialize<Dnet_RegistrationError>(errorStream);
                 return new PlayerIORegistrationError((ErrorCode)error.ErrorCode, error.Message, error.UsernameError, error.PasswordError, error.EmailError, error.CaptchaError) as E;
             }
             else
@@ -2799,7 +2799,7 @@ namespace PlayerIOClient.Internal
             {
                 try
                 {
-                    var data = Message.Serialize(args);
+                    var data = MessageSerializer.Serialize(args);
                     // A message with no set fields serializes to zero bytes, and one zero byte is
                     // sent in its place, so the request always carries a body. Every request uses
                     // the same headers dictionary instance.
@@ -2858,7 +2858,7 @@ namespace PlayerIOClient.Internal
                             {
                                 // With no success callback, the reply body is never deserialized.
                                 if (success != null)
-                                    success(Message.Deserialize<O>(s));
+                                    success(MessageSerializer.Deserialize<O>(s));
                             }
                             else
                             {

@@ -569,8 +569,8 @@ namespace PlayerIOClient.Internal
     /// </summary>
     class DatabaseDictionaryCore : DatabaseCore<string>
     {
-        private List<PlayerIOChannel.Property> properties;
-        public DatabaseDictionaryCore(List<PlayerIOChannel.Property> properties)
+        private List<ApiChannel.Dnet_ObjectProperty> properties;
+        public DatabaseDictionaryCore(List<ApiChannel.Dnet_ObjectProperty> properties)
         {
             InObjectGraph = true;
             this.properties = properties;
@@ -583,7 +583,7 @@ namespace PlayerIOClient.Internal
                 {
                     // A null key gets a unique generated name so the entry is still kept. With
                     // duplicate keys the last one wins.
-                    dict[property.Key == null ? "property_key_not_found_" + Guid.NewGuid() : property.Key] = new PropertyBagVersion(property.Value);
+                    dict[property.Name == null ? "property_key_not_found_" + Guid.NewGuid() : property.Name] = new PropertyBagVersion(property.Value);
                 }
             }
         }
@@ -601,8 +601,8 @@ namespace PlayerIOClient.Internal
     /// </summary>
     class ArrayCore : DatabaseCore<int>
     {
-        private List<PlayerIOChannel.ArrayItem> properties;
-        public ArrayCore(List<PlayerIOChannel.ArrayItem> properties)
+        private List<ApiChannel.Dnet_ArrayProperty> properties;
+        public ArrayCore(List<ApiChannel.Dnet_ArrayProperty> properties)
         {
             InObjectGraph = true;
             this.properties = properties;

@@ -14,9 +14,9 @@ namespace PlayerIOClient.Internal
     /// </summary>
     class MultiplayerCore : Multiplayer
     {
-        PlayerIOChannel channel;
+        ApiChannel channel;
         Action<string> debugChannel;
-        public MultiplayerCore(PlayerIOChannel channel)
+        public MultiplayerCore(ApiChannel channel)
         {
             this.channel = channel;
         }
@@ -27,7 +27,7 @@ namespace PlayerIOClient.Internal
         static Dictionary<string, IPAddress[]> dnsCache = new Dictionary<string, IPAddress[]>();
         public override void CreateJoinRoom(string roomId, string roomType, bool visible, Dictionary<string, string> roomData, Dictionary<string, string> joinData, Callback<Connection> successCallback, Callback<PlayerIOError> errorCallback)
         {
-            channel.CreateJoinRoom(roomId, roomType, visible, roomData, joinData, DevelopmentServer != null, delegate (PlayerIOChannel.JoinRoomResult result)
+            channel.CreateJoinRoom(roomId, roomType, visible, roomData, joinData, DevelopmentServer != null, delegate (ApiChannel.Dnet_CreateJoinRoomResult result)
             {
                 if (debugChannel != null)
                 {
@@ -36,7 +36,7 @@ namespace PlayerIOClient.Internal
                 // Without a success callback no connection is attempted at all.
                 if (successCallback != null)
                 {
-                    connect(convertToIPEndpoints(filterEndpoints(result.EndpointsList)), result.JoinKey, new Dictionary<string, bool>(), joinData, successCallback, errorCallback);
+                    connect(convertToIPEndpoints(filterEndpoints(result.Endpoints)), result.JoinKey, new Dictionary<string, bool>(), joinData, successCallback, errorCallback);
                 }
             }, errorCallback);
         }
@@ -45,10 +45,10 @@ namespace PlayerIOClient.Internal
         /// resolved address on the same port, and contributes nothing when it resolves to no
         /// addresses.
         /// </summary>
-        private List<IPEndPoint> convertToIPEndpoints(List<PlayerIOChannel.Endpoint> endpoints)
+        private List<IPEndPoint> convertToIPEndpoints(List<ApiChannel.Dnet_Endpoint> endpoints)
         {
             List<IPEndPoint> list = new List<IPEndPoint>();
-            foreach (PlayerIOChannel.Endpoint current in endpoints)
+            foreach (ApiChannel.Dnet_Endpoint current in endpoints)
             {
                 IPAddress item;
                 if (IPAddress.TryParse(current.Address, out item))
@@ -247,16 +247,16 @@ namespace PlayerIOClient.Internal
         /// filter may rewrite the list, otherwise only carrier-data networks reorder it. This
         /// method changes the list it is given.
         /// </summary>
-        private List<PlayerIOChannel.Endpoint> filterEndpoints(List<PlayerIOChannel.Endpoint> endpoints)
+        private List<ApiChannel.Dnet_Endpoint> filterEndpoints(List<ApiChannel.Dnet_Endpoint> endpoints)
         {
             if (endpoints == null)
             {
-                endpoints = new List<PlayerIOChannel.Endpoint>();
+                endpoints = new List<ApiChannel.Dnet_Endpoint>();
             }
             if (DevelopmentServer != null)
             {
                 endpoints.Clear();
-                endpoints.Add(new PlayerIOChannel.Endpoint
+                endpoints.Add(new ApiChannel.Dnet_Endpoint
                 {
                     Address = DevelopmentServer.Address,
                     Port = DevelopmentServer.Port
@@ -267,7 +267,7 @@ namespace PlayerIOClient.Internal
                 if (GameServerEndpointFilter != null)
                 {
                     List<ServerEndpoint> list = new List<ServerEndpoint>(endpoints.Count);
-                    foreach (PlayerIOChannel.Endpoint current in endpoints)
+                    foreach (ApiChannel.Dnet_Endpoint current in endpoints)
                     {
                         list.Add(new ServerEndpoint(current.Address, current.Port));
                     }
@@ -275,7 +275,7 @@ namespace PlayerIOClient.Internal
                     endpoints.Clear();
                     foreach (ServerEndpoint current2 in list)
                     {
-                        endpoints.Add(new PlayerIOChannel.Endpoint
+                        endpoints.Add(new ApiChannel.Dnet_Endpoint
                         {
                             Address = current2.Address,
                             Port = current2.Port
@@ -286,8 +286,8 @@ namespace PlayerIOClient.Internal
                 {
                     if (Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
                     {
-                        List<PlayerIOChannel.Endpoint> list2 = new List<PlayerIOChannel.Endpoint>();
-                        foreach (PlayerIOChannel.Endpoint current3 in endpoints)
+                        List<ApiChannel.Dnet_Endpoint> list2 = new List<ApiChannel.Dnet_Endpoint>();
+                        foreach (ApiChannel.Dnet_Endpoint current3 in endpoints)
                         {
                             // Ports of 1024 and above move to the front in reverse order, and
                             // lower ports keep their order at the end. For example, [A:80, B:8184,

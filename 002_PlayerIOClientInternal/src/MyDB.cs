@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Text;
-using MessageParts = PlayerIOClient.Internal.Channel;
+using MessageParts = PlayerIOClient.Internal.ApiChannel;
 
 namespace PlayerIOClient.Internal
 {
@@ -13,9 +13,9 @@ namespace PlayerIOClient.Internal
 	/// </summary>
 	internal class MyDB : BigDB
 	{
-		private Channel channel;
+		private ApiChannel channel;
 
-		public MyDB(Channel channel)
+		public MyDB(ApiChannel channel)
 		{
 			this.channel = channel;
 		}
@@ -44,36 +44,36 @@ namespace PlayerIOClient.Internal
 				Channel = channel,
 				LoadExisting = true,
 				Table = table,
-				Objects = Utils.ConvertAll(keys, delegate(string k)
+				Objects = ListConverter.ConvertAll(keys, delegate(string k)
 				{
 					// Each key carries its own table, even though every key in one call shares it.
-					return new MessageParts.DbLoadKey()
+					return new MessageParts.Dnet_ObjectProperties()
 					{
-						key = k,
-						table = table,
+						Key = k,
+						Table = table,
 					};
 				})
 			};
 		}
 
-		class DbLoad2 : Channel.DbLoad2Worker<DatabaseObject[]>
+		class DbLoad2 : ApiChannel.LoadMultiCaller<DatabaseObject[]>
 		{
 			public BigDB Owner;
 			public string Table;
 
 			public DbLoad2() { }
 
-			public override DatabaseObject[] Convert(MessageParts.DbLoad2Output output)
+			public override DatabaseObject[] Convert(MessageParts.Dnet_LoadMultiResult output)
 			{
 				// A null object list becomes an empty array, never null.
-				if (output.objects == null)
+				if (output.Objects == null)
 					return new DatabaseObject[0];
 
-				return (DatabaseObject[])Utils.ConvertToArray(output.objects, delegate(MessageParts.DbObject obj)
+				return (DatabaseObject[])ListConverter.ConvertToArray(output.Objects, delegate(MessageParts.Dnet_ObjectMessage obj)
 				{
 					// Loaded objects take the server's properties as their baseline, which later
 					// saves diff against.
-					return new MyDbObject(Owner, Table, obj.key, obj.version, obj.properties, false);
+					return new MyDbObject(Owner, Table, obj.Key, obj.Version, obj.Properties, false);
 				});
 			}
 		}
@@ -95,16 +95,16 @@ namespace PlayerIOClient.Internal
 			}.CallAsync(successCallback, errorCallback);
 		}
 
-		public class DbLoadRange : Channel.DbLoadRangeWorker<DatabaseObject[]>
+		public class DbLoadRange : ApiChannel.LoadKeysCaller<DatabaseObject[]>
 		{
 			public BigDB Owner;
 			public DbLoadRange() { }
 
-			public override DatabaseObject[] Convert(MessageParts.DbLoadRangeOutput output)
+			public override DatabaseObject[] Convert(MessageParts.Dnet_LoadKeysFromResult output)
 			{
-				return (DatabaseObject[])Utils.ConvertToArray(output.range, delegate(MessageParts.DbObject o)
+				return (DatabaseObject[])ListConverter.ConvertToArray(output.Objects, delegate(MessageParts.Dnet_ObjectMessage o)
 				{
-					return new MyDbObject(Owner, Table, o.key, o.version, o.properties, false);
+					return new MyDbObject(Owner, Table, o.Key, o.Version, o.Properties, false);
 				});
 			}
 		}
@@ -120,7 +120,7 @@ namespace PlayerIOClient.Internal
 			{
 				Owner = this,
 				Objects = new List<DatabaseObject>(objects.Length),
-				TargetState = new List<MessageParts.ObjectUpdate>(objects.Length),
+				TargetState = new List<MessageParts.Dnet_PropertySetMessage>(objects.Length),
 				FullOverwrite = fullOverwrite,
 				UseOptimisticLocks = useOptimisticLocks,
 				CreateIfMissing = createIfMissing,
@@ -142,13 +142,13 @@ namespace PlayerIOClient.Internal
 				save.Objects.Add(dbo);
 				// The target state is a snapshot taken now. Edits made to the object after this
 				// call are not part of this save.
-				save.TargetState.Add(new MessageParts.ObjectUpdate()
+				save.TargetState.Add(new MessageParts.Dnet_PropertySetMessage()
 				{
-					properties = getAllProperties(dbo),
-					key = dbo.Key,
-					version = useOptimisticLocks ? getVersion(dbo) : null,
-					table = dbo.Table,
-					fullOverwrite = fullOverwrite,
+					Changes = getAllProperties(dbo),
+					Key = dbo.Key,
+					OnlyIfVersion = useOptimisticLocks ? getVersion(dbo) : null,
+					Table = dbo.Table,
+					FullOverwrite = fullOverwrite,
 				});
 			}
 
@@ -178,7 +178,7 @@ namespace PlayerIOClient.Internal
 		{
 			public MyDB Owner;
 			public List<DatabaseObject> Objects;
-			public List<MessageParts.ObjectUpdate> TargetState;
+			public List<MessageParts.Dnet_PropertySetMessage> TargetState;
 
 			public bool FullOverwrite;
 			public bool UseOptimisticLocks;
@@ -243,7 +243,7 @@ namespace PlayerIOClient.Internal
 
 			public void Execute()
 			{
-				var updateForSave = new List<MessageParts.ObjectUpdate>();
+				var updateForSave = new List<MessageParts.Dnet_PropertySetMessage>();
 
 				// Records which positions were actually sent, so returned versions can be matched
 				// back to objects.
@@ -251,22 +251,22 @@ namespace PlayerIOClient.Internal
 
 				for (int i = 0; i != TargetState.Count; i++)
 				{
-					var clientState = MyDB.getCore(Objects[i]).ServerState as List<MessageParts.Property>;
+					var clientState = MyDB.getCore(Objects[i]).ServerState as List<MessageParts.Dnet_ObjectProperty>;
 
 					// The diff is taken against the last state known to be on the server. With no
 					// baseline, or with a full overwrite, every property is sent.
-					var properties = (clientState == null || TargetState[i].fullOverwrite) ? TargetState[i].properties : MyDB.getChanges(clientState, TargetState[i].properties);
+					var properties = (clientState == null || TargetState[i].FullOverwrite) ? TargetState[i].Changes : MyDB.getChanges(clientState, TargetState[i].Changes);
 					// An object with no changes is skipped, but a full overwrite is sent even when
 					// empty.
-					if (properties.Count > 0 || TargetState[i].fullOverwrite)
+					if (properties.Count > 0 || TargetState[i].FullOverwrite)
 					{
-						updateForSave.Add(new MessageParts.ObjectUpdate()
+						updateForSave.Add(new MessageParts.Dnet_PropertySetMessage()
 						{
-							properties = properties,
-							fullOverwrite = TargetState[i].fullOverwrite,
-							key = TargetState[i].key,
-							version = TargetState[i].version,
-							table = TargetState[i].table,
+							Changes = properties,
+							FullOverwrite = TargetState[i].FullOverwrite,
+							Key = TargetState[i].Key,
+							OnlyIfVersion = TargetState[i].OnlyIfVersion,
+							Table = TargetState[i].Table,
 						});
 						hasChanged[i] = true;
 					}
@@ -274,7 +274,7 @@ namespace PlayerIOClient.Internal
 
 				if (updateForSave.Count > 0)
 				{
-					Owner.channel.SaveObjectChanges(Channel.MessageID.DbSaveChanges, updateForSave, CreateIfMissing, delegate(List<string> newVersions)
+					Owner.channel.SaveObjectChanges(ApiChannel.LockTypes.NoLocks, updateForSave, CreateIfMissing, delegate(List<string> newVersions)
 					{
 						// newVersions is read in send order. c advances only for objects that were
 						// sent. Example: hasChanged [true,false,true] uses versions 0 and 1 for
@@ -287,7 +287,7 @@ namespace PlayerIOClient.Internal
 								var dbo = Objects[i];
 								MyDB.setVersion(dbo, newVersions[c++]);
 								// The sent target becomes the new baseline for the next diff.
-								MyDB.getCore(dbo).ServerState = TargetState[i].properties;
+								MyDB.getCore(dbo).ServerState = TargetState[i].Changes;
 							}
 						}
 						Done(null);
@@ -391,7 +391,7 @@ namespace PlayerIOClient.Internal
 		/// start 10 gives ["eu",10], and with a null stop gives ["eu"]. Both null gives an empty
 		/// list.
 		/// </summary>
-		List<MessageParts.DbValue> makeRange(object[] indexPath, object tail)
+		List<MessageParts.Dnet_GenericBigDBEntry> makeRange(object[] indexPath, object tail)
 		{
 			object[] values = new object[(indexPath == null ? 0 : indexPath.Length) + (tail == null ? 0 : 1)];
 
@@ -403,9 +403,9 @@ namespace PlayerIOClient.Internal
 			return convertIndexValue(values);
 		}
 		
-		List<MessageParts.DbValue> convertIndexValue(params object[] values)
+		List<MessageParts.Dnet_GenericBigDBEntry> convertIndexValue(params object[] values)
 		{
-			return Utils.ConvertAll<object, MessageParts.DbValue>(values, delegate(object value)
+			return ListConverter.ConvertAll<object, MessageParts.Dnet_GenericBigDBEntry>(values, delegate(object value)
 			{
 				// A null element throws a NullReferenceException here. Types must match exactly,
 				// so short, byte or decimal fall to the error branch.
@@ -413,58 +413,58 @@ namespace PlayerIOClient.Internal
 
 				if (type == typeof(string))
 				{
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.String,
-						StringValue = (string)value
+						ValueType = MessageParts.PropertyType.String,
+						String = (string)value
 					};
 				}
 				else if (type == typeof(int))
 				{
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Int,
-						IntValue = (int)value
+						ValueType = MessageParts.PropertyType.Int,
+						Int = (int)value
 					};
 				}
 				else if (type == typeof(uint))
 				{
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.UInt,
-						UIntValue = (uint)value
+						ValueType = MessageParts.PropertyType.UInt,
+						UInt = (uint)value
 					};
 				}
 				else if (type == typeof(long))
 				{
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Long,
-						LongValue = (long)value
+						ValueType = MessageParts.PropertyType.Long,
+						Long = (long)value
 					};
 				}
 				else if (type == typeof(float))
 				{
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Float,
-						FloatValue = (float)value
+						ValueType = MessageParts.PropertyType.Float,
+						Float = (float)value
 					};
 				}
 				else if (type == typeof(bool))
 				{
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Bool,
-						BoolValue = (bool)value
+						ValueType = MessageParts.PropertyType.Bool,
+						Bool = (bool)value
 					};
 				}
 				else if (type == typeof (double))
 				{
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Double,
-						DoubleValue = (double)value
+						ValueType = MessageParts.PropertyType.Double,
+						Double = (double)value
 					};
 				}
 				else if (type == typeof (DateTime))
@@ -475,10 +475,10 @@ namespace PlayerIOClient.Internal
 					// gives 86400000.
 					long msSince1970 = (long)((dateTime - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds);
 					
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.DateTime,
-						DateTimeValue = msSince1970
+						ValueType = MessageParts.PropertyType.DateTime,
+						DateTime = msSince1970
 					};
 				}
 				else
@@ -490,22 +490,22 @@ namespace PlayerIOClient.Internal
 
 		static string getVersion(DatabaseObject obj)
 		{
-			return CoreDatabase<string>.GetVersion(obj);
+			return DatabaseCore<string>.GetVersion(obj);
 		}
 
 		static void setVersion(DatabaseObject obj, string newVersion)
 		{
-			CoreDatabase<string>.SetVersion(obj, newVersion);
+			DatabaseCore<string>.SetVersion(obj, newVersion);
 		}
 
-		static CoreDatabase<string> getCore(DatabaseObject obj)
+		static DatabaseCore<string> getCore(DatabaseObject obj)
 		{
-			return CoreDatabase<string>.GetCore(obj);
+			return DatabaseCore<string>.GetCore(obj);
 		}
 
-		static CoreDatabase<int> getCore(DatabaseArray arr)
+		static DatabaseCore<int> getCore(DatabaseArray arr)
 		{
-			return CoreDatabase<int>.GetCore(arr);
+			return DatabaseCore<int>.GetCore(arr);
 		}
 
 		/// <summary>
@@ -513,79 +513,79 @@ namespace PlayerIOClient.Internal
 		/// from target are sent with a null value to remove them. Example: current {a:1,b:"x"},
 		/// target {a:2,c:true} gives a:2, c:true, b:null.
 		/// </summary>
-		static List<MessageParts.Property> getChanges(List<MessageParts.Property> current, List<MessageParts.Property> target)
+		static List<MessageParts.Dnet_ObjectProperty> getChanges(List<MessageParts.Dnet_ObjectProperty> current, List<MessageParts.Dnet_ObjectProperty> target)
 		{
-			List<MessageParts.Property> changes = new List<MessageParts.Property>();
+			List<MessageParts.Dnet_ObjectProperty> changes = new List<MessageParts.Dnet_ObjectProperty>();
 
 			for (int i2 = 0; i2 < target.Count; i2++)
 			{
 				var c = target[i2];
 
-				MessageParts.DbValue cv = null;
+				MessageParts.Dnet_GenericBigDBEntry cv = null;
 				if (current != null)
 				{
 					for (int i1 = 0; i1 < current.Count; i1++)
 					{
 						var c_i = current[i1];
-						if (c_i.key == c.key)
+						if (c_i.Name == c.Name)
 						{
-							cv = c_i.value;
+							cv = c_i.Value;
 							break;
 						}
 					}
 				}
-				if (cv == null || cv.dataType != c.value.dataType)
+				if (cv == null || cv.ValueType != c.Value.ValueType)
 				{
 					changes.Add(c);
 				}
 				else
 				{
-					switch (c.value.dataType)
+					switch (c.Value.ValueType)
 					{
 						// Nested objects are always included, possibly with an empty change list,
 						// and are diffed recursively.
-						case MessageParts.DatabaseValueType.Obj:
-							var sub = cv != null && cv.dataType == MessageParts.DatabaseValueType.Obj ? getChanges(cv.ObjectPropertyValue, c.value.ObjectPropertyValue) : c.value.ObjectPropertyValue;
-							changes.Add(new MessageParts.Property() { key = c.key, value = new MessageParts.DbValue() { dataType = MessageParts.DatabaseValueType.Obj, ObjectPropertyValue = sub } });
+						case MessageParts.PropertyType.Obj:
+							var sub = cv != null && cv.ValueType == MessageParts.PropertyType.Obj ? getChanges(cv.ObjectProperties, c.Value.ObjectProperties) : c.Value.ObjectProperties;
+							changes.Add(new MessageParts.Dnet_ObjectProperty() { Name = c.Name, Value = new MessageParts.Dnet_GenericBigDBEntry() { ValueType = MessageParts.PropertyType.Obj, ObjectProperties = sub } });
 							break;
-						case MessageParts.DatabaseValueType.Array:
-							var sub2 = cv != null && cv.dataType == MessageParts.DatabaseValueType.Array ? getChanges(cv.ArrayPropertyValue, c.value.ArrayPropertyValue) : c.value.ArrayPropertyValue;
-							changes.Add(new MessageParts.Property() { key = c.key, value = new MessageParts.DbValue() { dataType = MessageParts.DatabaseValueType.Array, ArrayPropertyValue = sub2 } });
+						case MessageParts.PropertyType.Array:
+							var sub2 = cv != null && cv.ValueType == MessageParts.PropertyType.Array ? getChanges(cv.ArrayProperties, c.Value.ArrayProperties) : c.Value.ArrayProperties;
+							changes.Add(new MessageParts.Dnet_ObjectProperty() { Name = c.Name, Value = new MessageParts.Dnet_GenericBigDBEntry() { ValueType = MessageParts.PropertyType.Array, ArrayProperties = sub2 } });
 							break;
-						case MessageParts.DatabaseValueType.String:
-							if (cv.StringValue != c.value.StringValue)
+						case MessageParts.PropertyType.String:
+							if (cv.String != c.Value.String)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Int:
-							if (cv.IntValue != c.value.IntValue)
+						case MessageParts.PropertyType.Int:
+							if (cv.Int != c.Value.Int)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.UInt:
-							if (cv.UIntValue != c.value.UIntValue)
+						case MessageParts.PropertyType.UInt:
+							if (cv.UInt != c.Value.UInt)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Long:
-							if (cv.LongValue != c.value.LongValue)
+						case MessageParts.PropertyType.Long:
+							if (cv.Long != c.Value.Long)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Bool:
-							if (cv.BoolValue != c.value.BoolValue)
+						case MessageParts.PropertyType.Bool:
+							if (cv.Bool != c.Value.Bool)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Float:
-							if (cv.FloatValue != c.value.FloatValue)
+						case MessageParts.PropertyType.Float:
+							if (cv.Float != c.Value.Float)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Double:
-							if (cv.DoubleValue != c.value.DoubleValue)
+						case MessageParts.PropertyType.Double:
+							if (cv.Double != c.Value.Double)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.ByteArray:
-							if (!equal(cv.ByteArrayPropertyValue, c.value.ByteArrayPropertyValue))
+						case MessageParts.PropertyType.ByteArray:
+							if (!equal(cv.ByteArray, c.Value.ByteArray))
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.DateTime:
-							if (cv.DateTimeValue != c.value.DateTimeValue)
+						case MessageParts.PropertyType.DateTime:
+							if (cv.DateTime != c.Value.DateTime)
 								changes.Add(c);
 							break;
 					}
@@ -599,7 +599,7 @@ namespace PlayerIOClient.Internal
 					bool found = false;
 					foreach (var t in target)
 					{
-						if (c.key == t.key)
+						if (c.Name == t.Name)
 						{
 							found = true;
 							break;
@@ -607,7 +607,7 @@ namespace PlayerIOClient.Internal
 					}
 					if (!found)
 					{
-						changes.Add(new MessageParts.Property() { key = c.key, value = null });
+						changes.Add(new MessageParts.Dnet_ObjectProperty() { Name = c.Name, Value = null });
 					}
 				}
 			}
@@ -617,77 +617,77 @@ namespace PlayerIOClient.Internal
 		/// <summary>
 		/// Same diff for array entries, matched by index instead of key.
 		/// </summary>
-		static List<MessageParts.ArrayProperty> getChanges(List<MessageParts.ArrayProperty> current, List<MessageParts.ArrayProperty> target)
+		static List<MessageParts.Dnet_ArrayProperty> getChanges(List<MessageParts.Dnet_ArrayProperty> current, List<MessageParts.Dnet_ArrayProperty> target)
 		{
-			List<MessageParts.ArrayProperty> changes = new List<MessageParts.ArrayProperty>();
+			List<MessageParts.Dnet_ArrayProperty> changes = new List<MessageParts.Dnet_ArrayProperty>();
 
 			for (int i2 = 0; i2 < target.Count; i2++)
 			{
 				var c = target[i2];
 
-				MessageParts.DbValue cv = null;
+				MessageParts.Dnet_GenericBigDBEntry cv = null;
 				if (current != null)
 				{
 					for (int i1 = 0; i1 < current.Count; i1++)
 					{
 						var c_i = current[i1];
-						if (c_i.index == c.index)
+						if (c_i.Index == c.Index)
 						{
-							cv = c_i.value;
+							cv = c_i.Value;
 							break;
 						}
 					}
 				}
-				if (cv == null || cv.dataType != c.value.dataType)
+				if (cv == null || cv.ValueType != c.Value.ValueType)
 				{
 					changes.Add(c);
 				}
 				else
 				{
-					switch (c.value.dataType)
+					switch (c.Value.ValueType)
 					{
-						case MessageParts.DatabaseValueType.Obj:
-							var sub = cv != null && cv.dataType == MessageParts.DatabaseValueType.Obj ? getChanges(cv.ObjectPropertyValue, c.value.ObjectPropertyValue) : c.value.ObjectPropertyValue;
-							changes.Add(new MessageParts.ArrayProperty() { index = c.index, value = new MessageParts.DbValue() { dataType = MessageParts.DatabaseValueType.Obj, ObjectPropertyValue = sub } });
+						case MessageParts.PropertyType.Obj:
+							var sub = cv != null && cv.ValueType == MessageParts.PropertyType.Obj ? getChanges(cv.ObjectProperties, c.Value.ObjectProperties) : c.Value.ObjectProperties;
+							changes.Add(new MessageParts.Dnet_ArrayProperty() { Index = c.Index, Value = new MessageParts.Dnet_GenericBigDBEntry() { ValueType = MessageParts.PropertyType.Obj, ObjectProperties = sub } });
 							break;
-						case MessageParts.DatabaseValueType.Array:
-							var sub2 = cv != null && cv.dataType == MessageParts.DatabaseValueType.Array ? getChanges(cv.ArrayPropertyValue, c.value.ArrayPropertyValue) : c.value.ArrayPropertyValue;
-							changes.Add(new MessageParts.ArrayProperty() { index = c.index, value = new MessageParts.DbValue() { dataType = MessageParts.DatabaseValueType.Array, ArrayPropertyValue = sub2 } });
+						case MessageParts.PropertyType.Array:
+							var sub2 = cv != null && cv.ValueType == MessageParts.PropertyType.Array ? getChanges(cv.ArrayProperties, c.Value.ArrayProperties) : c.Value.ArrayProperties;
+							changes.Add(new MessageParts.Dnet_ArrayProperty() { Index = c.Index, Value = new MessageParts.Dnet_GenericBigDBEntry() { ValueType = MessageParts.PropertyType.Array, ArrayProperties = sub2 } });
 							break;
-						case MessageParts.DatabaseValueType.String:
-							if (cv.StringValue != c.value.StringValue)
+						case MessageParts.PropertyType.String:
+							if (cv.String != c.Value.String)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Int:
-							if (cv.IntValue != c.value.IntValue)
+						case MessageParts.PropertyType.Int:
+							if (cv.Int != c.Value.Int)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.UInt:
-							if (cv.UIntValue != c.value.UIntValue)
+						case MessageParts.PropertyType.UInt:
+							if (cv.UInt != c.Value.UInt)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Long:
-							if (cv.LongValue != c.value.LongValue)
+						case MessageParts.PropertyType.Long:
+							if (cv.Long != c.Value.Long)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Bool:
-							if (cv.BoolValue != c.value.BoolValue)
+						case MessageParts.PropertyType.Bool:
+							if (cv.Bool != c.Value.Bool)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Float:
-							if (cv.FloatValue != c.value.FloatValue)
+						case MessageParts.PropertyType.Float:
+							if (cv.Float != c.Value.Float)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.Double:
-							if (cv.DoubleValue != c.value.DoubleValue)
+						case MessageParts.PropertyType.Double:
+							if (cv.Double != c.Value.Double)
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.ByteArray:
-							if (!equal(cv.ByteArrayPropertyValue, c.value.ByteArrayPropertyValue))
+						case MessageParts.PropertyType.ByteArray:
+							if (!equal(cv.ByteArray, c.Value.ByteArray))
 								changes.Add(c);
 							break;
-						case MessageParts.DatabaseValueType.DateTime:
-							if (cv.DateTimeValue != c.value.DateTimeValue)
+						case MessageParts.PropertyType.DateTime:
+							if (cv.DateTime != c.Value.DateTime)
 								changes.Add(c);
 							break;
 					}
@@ -701,7 +701,7 @@ namespace PlayerIOClient.Internal
 					bool found = false;
 					foreach (var t in target)
 					{
-						if (c.index == t.index)
+						if (c.Index == t.Index)
 						{
 							found = true;
 							break;
@@ -709,7 +709,7 @@ namespace PlayerIOClient.Internal
 					}
 					if (!found)
 					{
-						changes.Add(new MessageParts.ArrayProperty() { index = c.index, value = null });
+						changes.Add(new MessageParts.Dnet_ArrayProperty() { Index = c.Index, Value = null });
 					}
 				}
 			}
@@ -736,7 +736,7 @@ namespace PlayerIOClient.Internal
 			return true;
 		}
 
-		static List<MessageParts.Property> getAllProperties(DatabaseObject obj)
+		static List<MessageParts.Dnet_ObjectProperty> getAllProperties(DatabaseObject obj)
 		{
 			return getAllProperties(MyDB.getCore(obj));
 		}
@@ -745,95 +745,95 @@ namespace PlayerIOClient.Internal
 		/// Flattens an object's current properties into wire form, recursing into nested objects
 		/// and arrays.
 		/// </summary>
-		static List<MessageParts.Property> getAllProperties(CoreDatabase<string> core)
+		static List<MessageParts.Dnet_ObjectProperty> getAllProperties(DatabaseCore<string> core)
 		{
-			List<MessageParts.Property> res = new List<MessageParts.Property>();
-			foreach (var pair in core.Properties)
+			List<MessageParts.Dnet_ObjectProperty> res = new List<MessageParts.Dnet_ObjectProperty>();
+			foreach (var pair in core.Dictionary)
 			{
-				switch (pair.Value.dataType)
+				switch (pair.Value.ValueType)
 				{
-					case DbValueType.Obj:
-						res.Add(new MessageParts.Property() { key = pair.Key, value = new MessageParts.DbValue() { dataType = MessageParts.DatabaseValueType.Obj, ObjectPropertyValue = getAllProperties(getCore(pair.Value.GetObject())) } });
+					case DatabaseValueType.Obj:
+						res.Add(new MessageParts.Dnet_ObjectProperty() { Name = pair.Key, Value = new MessageParts.Dnet_GenericBigDBEntry() { ValueType = MessageParts.PropertyType.Obj, ObjectProperties = getAllProperties(getCore(pair.Value.GetObject())) } });
 						break;
-					case DbValueType.Array:
-						res.Add(new MessageParts.Property() { key = pair.Key, value = new MessageParts.DbValue() { dataType = MessageParts.DatabaseValueType.Array, ArrayPropertyValue = getAllProperties(getCore(pair.Value.GetArray())) } });
+					case DatabaseValueType.Array:
+						res.Add(new MessageParts.Dnet_ObjectProperty() { Name = pair.Key, Value = new MessageParts.Dnet_GenericBigDBEntry() { ValueType = MessageParts.PropertyType.Array, ArrayProperties = getAllProperties(getCore(pair.Value.GetArray())) } });
 						break;
 					default:
-						res.Add(new MessageParts.Property() { key = pair.Key, value = getValue(pair.Value) });
+						res.Add(new MessageParts.Dnet_ObjectProperty() { Name = pair.Key, Value = getValue(pair.Value) });
 						break;
 				}
 			}
 			return res;
 		}
 
-		static List<MessageParts.ArrayProperty> getAllProperties(CoreDatabase<int> core)
+		static List<MessageParts.Dnet_ArrayProperty> getAllProperties(DatabaseCore<int> core)
 		{
-			List<MessageParts.ArrayProperty> res = new List<MessageParts.ArrayProperty>();
-			foreach (var pair in core.Properties)
+			List<MessageParts.Dnet_ArrayProperty> res = new List<MessageParts.Dnet_ArrayProperty>();
+			foreach (var pair in core.Dictionary)
 			{
-				switch (pair.Value.dataType)
+				switch (pair.Value.ValueType)
 				{
-					case DbValueType.Obj:
-						res.Add(new MessageParts.ArrayProperty() { index = pair.Key, value = new MessageParts.DbValue() { dataType = MessageParts.DatabaseValueType.Obj, ObjectPropertyValue = getAllProperties(getCore(pair.Value.GetObject())) } });
+					case DatabaseValueType.Obj:
+						res.Add(new MessageParts.Dnet_ArrayProperty() { Index = pair.Key, Value = new MessageParts.Dnet_GenericBigDBEntry() { ValueType = MessageParts.PropertyType.Obj, ObjectProperties = getAllProperties(getCore(pair.Value.GetObject())) } });
 						break;
-					case DbValueType.Array:
-						res.Add(new MessageParts.ArrayProperty() { index = pair.Key, value = new MessageParts.DbValue() { dataType = MessageParts.DatabaseValueType.Array, ArrayPropertyValue = getAllProperties(getCore(pair.Value.GetArray())) } });
+					case DatabaseValueType.Array:
+						res.Add(new MessageParts.Dnet_ArrayProperty() { Index = pair.Key, Value = new MessageParts.Dnet_GenericBigDBEntry() { ValueType = MessageParts.PropertyType.Array, ArrayProperties = getAllProperties(getCore(pair.Value.GetArray())) } });
 						break;
 					default:
-						res.Add(new MessageParts.ArrayProperty() { index = pair.Key, value = getValue(pair.Value) });
+						res.Add(new MessageParts.Dnet_ArrayProperty() { Index = pair.Key, Value = getValue(pair.Value) });
 						break;
 				}
 			}
 			return res;
 		}
 
-		static MessageParts.DbValue getValue(DbValue value)
+		static MessageParts.Dnet_GenericBigDBEntry getValue(DatabaseValue value)
 		{
-			switch (value.dataType)
+			switch (value.ValueType)
 			{
-				case DbValueType.String:
-					return new MessageParts.DbValue()
+				case DatabaseValueType.String:
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.String,
-						StringValue = value.GetString()
+						ValueType = MessageParts.PropertyType.String,
+						String = value.GetString()
 					};
-				case DbValueType.Int:
-					return new MessageParts.DbValue()
+				case DatabaseValueType.Int:
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Int,
-						IntValue = value.GetInt()
+						ValueType = MessageParts.PropertyType.Int,
+						Int = value.GetInt()
 					};
-				case DbValueType.UInt:
-					return new MessageParts.DbValue()
+				case DatabaseValueType.UInt:
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.UInt,
-						UIntValue = value.GetUInt()
+						ValueType = MessageParts.PropertyType.UInt,
+						UInt = value.GetUInt()
 					};
-				case DbValueType.Long:
-					return new MessageParts.DbValue()
+				case DatabaseValueType.Long:
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Long,
-						LongValue = value.GetLong()
+						ValueType = MessageParts.PropertyType.Long,
+						Long = value.GetLong()
 					};
-				case DbValueType.Bool:
-					return new MessageParts.DbValue()
+				case DatabaseValueType.Bool:
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Bool,
-						BoolValue = value.GetBool()
+						ValueType = MessageParts.PropertyType.Bool,
+						Bool = value.GetBool()
 					};
-				case DbValueType.Float:
-					return new MessageParts.DbValue()
+				case DatabaseValueType.Float:
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Float,
-						FloatValue = value.GetFloat()
+						ValueType = MessageParts.PropertyType.Float,
+						Float = value.GetFloat()
 					};
-				case DbValueType.Double:
-					return new MessageParts.DbValue()
+				case DatabaseValueType.Double:
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Double,
-						DoubleValue = value.GetDouble()
+						ValueType = MessageParts.PropertyType.Double,
+						Double = value.GetDouble()
 					};
-				case DbValueType.ByteArray:
+				case DatabaseValueType.ByteArray:
 				{
 					var inMemory = value.GetBytes();
 					// The bytes are copied, so later edits to the in-memory array do not alter a
@@ -841,68 +841,68 @@ namespace PlayerIOClient.Internal
 					var bytes = new byte[inMemory.Length];
 					Array.Copy(inMemory, bytes, inMemory.Length);
 
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.ByteArray,
-						ByteArrayPropertyValue = bytes
+						ValueType = MessageParts.PropertyType.ByteArray,
+						ByteArray = bytes
 					};
 				}
-				case DbValueType.DateTime:
+				case DatabaseValueType.DateTime:
 				{
 					var datetime = value.GetDateTime();
 					// Same epoch conversion as index values, with truncation toward zero.
 					long msSince1970 = (long)((datetime - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds);
 
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.DateTime,
-						DateTimeValue = msSince1970
+						ValueType = MessageParts.PropertyType.DateTime,
+						DateTime = msSince1970
 					};
 				}
-				case DbValueType.Obj:
+				case DatabaseValueType.Obj:
 				{
 					var core = getCore(value.GetObject());
-					var props = core.Properties;
+					var props = core.Dictionary;
 
-					var listOfProps = new List<MessageParts.Property>(props.Count);
+					var listOfProps = new List<MessageParts.Dnet_ObjectProperty>(props.Count);
 					foreach (var p in props)
 					{
-						listOfProps.Add(new MessageParts.Property()
+						listOfProps.Add(new MessageParts.Dnet_ObjectProperty()
 						{
-							key = p.Key,
-							value = getValue(p.Value)
+							Name = p.Key,
+							Value = getValue(p.Value)
 						});
 					}
 
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Obj,
-						ObjectPropertyValue = listOfProps
+						ValueType = MessageParts.PropertyType.Obj,
+						ObjectProperties = listOfProps
 					};
 				}
-				case DbValueType.Array:
+				case DatabaseValueType.Array:
 				{
 					var core = getCore(value.GetArray());
-					var props = core.Properties;
+					var props = core.Dictionary;
 
-					var listOfProps = new List<MessageParts.ArrayProperty>(props.Count);
+					var listOfProps = new List<MessageParts.Dnet_ArrayProperty>(props.Count);
 					foreach (var p in props)
 					{
-						listOfProps.Add(new MessageParts.ArrayProperty()
+						listOfProps.Add(new MessageParts.Dnet_ArrayProperty()
 						{
-							index = p.Key,
-							value = getValue(p.Value)
+							Index = p.Key,
+							Value = getValue(p.Value)
 						});
 					}
 
-					return new MessageParts.DbValue()
+					return new MessageParts.Dnet_GenericBigDBEntry()
 					{
-						dataType = MessageParts.DatabaseValueType.Array,
-						ArrayPropertyValue = listOfProps
+						ValueType = MessageParts.PropertyType.Array,
+						ArrayProperties = listOfProps
 					};
 				}
 				default:
-					throw new Exception("Unexpected DbValueType:" + value.dataType);
+					throw new Exception("Unexpected DbValueType:" + value.ValueType);
 				
 		   }
 		}

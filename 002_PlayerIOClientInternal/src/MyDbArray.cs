@@ -5,7 +5,7 @@ namespace PlayerIOClient.Internal
 		/// <summary>
 		/// Wraps an existing int-indexed core.
 		/// </summary>
-		public MyDbArray(CoreDatabase<int> core)
+		public MyDbArray(DatabaseCore<int> core)
 			: base(core)
 		{
 		}

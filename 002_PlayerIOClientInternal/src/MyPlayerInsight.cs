@@ -4,8 +4,8 @@ namespace PlayerIOClient.Internal
 {
     internal class MyPlayerInsight : PlayerInsight
     {
-        internal Channel Channel;
-        private Channel.GeneralResponseState state;
+        internal ApiChannel Channel;
+        private ApiChannel.Dnet_PlayerInsightState state;
 
         /// <summary>
         /// A null input stays null. Otherwise the list is a copy of the array.

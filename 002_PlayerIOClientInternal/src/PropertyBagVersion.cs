@@ -9,11 +9,11 @@ namespace PlayerIOClient.Internal
     /// </summary>
     class PropertyBagVersion : DatabaseValue
     {
-        PlayerIOChannel.PropertyValue value;
+        ApiChannel.Dnet_GenericBigDBEntry value;
         byte[] clone = null;
         DatabaseObject obj;
         DatabaseArray array;
-        public PropertyBagVersion(PlayerIOChannel.PropertyValue value)
+        public PropertyBagVersion(ApiChannel.Dnet_GenericBigDBEntry value)
         {
             this.value = value;
         }
@@ -22,41 +22,41 @@ namespace PlayerIOClient.Internal
         {
             get
             {
-                switch (value.Type)
+                switch (value.ValueType)
                 {
-                    case PlayerIOChannel.ValueType.String:
+                    case ApiChannel.PropertyType.String:
                         return DatabaseValueType.String;
-                    case PlayerIOChannel.ValueType.Int:
+                    case ApiChannel.PropertyType.Int:
                         return DatabaseValueType.Int;
-                    case PlayerIOChannel.ValueType.UInt:
+                    case ApiChannel.PropertyType.UInt:
                         return DatabaseValueType.UInt;
-                    case PlayerIOChannel.ValueType.Long:
+                    case ApiChannel.PropertyType.Long:
                         return DatabaseValueType.Long;
-                    case PlayerIOChannel.ValueType.Bool:
+                    case ApiChannel.PropertyType.Bool:
                         return DatabaseValueType.Bool;
-                    case PlayerIOChannel.ValueType.Float:
+                    case ApiChannel.PropertyType.Float:
                         return DatabaseValueType.Float;
-                    case PlayerIOChannel.ValueType.Double:
+                    case ApiChannel.PropertyType.Double:
                         return DatabaseValueType.Double;
-                    case PlayerIOChannel.ValueType.ByteArray:
+                    case ApiChannel.PropertyType.ByteArray:
                         return DatabaseValueType.ByteArray;
-                    case PlayerIOChannel.ValueType.DateTime:
+                    case ApiChannel.PropertyType.DateTime:
                         return DatabaseValueType.DateTime;
-                    case PlayerIOChannel.ValueType.Obj:
+                    case ApiChannel.PropertyType.Obj:
                         return DatabaseValueType.Obj;
-                    case PlayerIOChannel.ValueType.Array:
+                    case ApiChannel.PropertyType.Array:
                         return DatabaseValueType.Array;
                     default:
                         // Wire types without a mapping throw here, so ValueType, ToString and
                         // GetAsObject all fail for them.
-                        throw new Exception("Unexpected PlayerIOChannel.ValueType:" + value.Type);
+                        throw new Exception("Unexpected ApiChannel.PropertyType:" + value.ValueType);
                 }
             }
         }
 
         public override string GetString()
         {
-            if (value.Type == PlayerIOChannel.ValueType.String)
+            if (value.ValueType == ApiChannel.PropertyType.String)
             {
                 return value.String;
             }
@@ -65,7 +65,7 @@ namespace PlayerIOClient.Internal
 
         public override int GetInt()
         {
-            if (value.Type == PlayerIOChannel.ValueType.Int)
+            if (value.ValueType == ApiChannel.PropertyType.Int)
             {
                 return value.Int;
             }
@@ -74,7 +74,7 @@ namespace PlayerIOClient.Internal
 
         public override uint GetUInt()
         {
-            if (value.Type == PlayerIOChannel.ValueType.UInt)
+            if (value.ValueType == ApiChannel.PropertyType.UInt)
             {
                 return value.UInt;
             }
@@ -83,7 +83,7 @@ namespace PlayerIOClient.Internal
 
         public override long GetLong()
         {
-            if (value.Type == PlayerIOChannel.ValueType.Long)
+            if (value.ValueType == ApiChannel.PropertyType.Long)
             {
                 return value.Long;
             }
@@ -92,7 +92,7 @@ namespace PlayerIOClient.Internal
 
         public override bool GetBool()
         {
-            if (value.Type == PlayerIOChannel.ValueType.Bool)
+            if (value.ValueType == ApiChannel.PropertyType.Bool)
             {
                 return value.Bool;
             }
@@ -101,7 +101,7 @@ namespace PlayerIOClient.Internal
 
         public override float GetFloat()
         {
-            if (value.Type == PlayerIOChannel.ValueType.Float)
+            if (value.ValueType == ApiChannel.PropertyType.Float)
             {
                 return value.Float;
             }
@@ -110,7 +110,7 @@ namespace PlayerIOClient.Internal
 
         public override double GetDouble()
         {
-            if (value.Type == PlayerIOChannel.ValueType.Double)
+            if (value.ValueType == ApiChannel.PropertyType.Double)
             {
                 return value.Double;
             }
@@ -119,7 +119,7 @@ namespace PlayerIOClient.Internal
 
         public override byte[] GetBytes()
         {
-            if (value.Type == PlayerIOChannel.ValueType.ByteArray)
+            if (value.ValueType == ApiChannel.PropertyType.ByteArray)
             {
                 // The copy is made on first call and cached. Later calls return the same copy, so
                 // caller edits show up there but never in the received array.
@@ -136,7 +136,7 @@ namespace PlayerIOClient.Internal
 
         public override DateTime GetDateTime()
         {
-            if (value.Type == PlayerIOChannel.ValueType.DateTime)
+            if (value.ValueType == ApiChannel.PropertyType.DateTime)
             {
                 // The wire value is milliseconds since 1970-01-01, e.g. 86400000 gives 1970-01-02.
                 // The result has an unspecified DateTimeKind.
@@ -148,20 +148,20 @@ namespace PlayerIOClient.Internal
 
         public override DatabaseObject GetObject()
         {
-            if (value.Type == PlayerIOChannel.ValueType.Obj)
+            if (value.ValueType == ApiChannel.PropertyType.Obj)
             {
                 // Built once and cached, so repeated calls return the same instance and edits made
                 // to it persist.
-                return obj ?? (obj = new CoreDatabaseObject(new DatabaseDictionaryCore(value.Obj)));
+                return obj ?? (obj = new MyDbObject(new DatabaseDictionaryCore(value.ObjectProperties)));
             }
             throw WrongType("an object");
         }
 
         public override DatabaseArray GetArray()
         {
-            if (value.Type == PlayerIOChannel.ValueType.Array)
+            if (value.ValueType == ApiChannel.PropertyType.Array)
             {
-                return array ?? (array = new CoreDatabaseArray(new ArrayCore(value.Array)));
+                return array ?? (array = new MyDbArray(new ArrayCore(value.ArrayProperties)));
             }
             throw WrongType("an array");
         }

@@ -1,6 +1,6 @@
 namespace PlayerIOClient.Internal
 {
-    static class MessageSizeCalculator
+    static class SizeCalculator
     {
         public static int GetTagSize(int fieldNumber)
         {
@@ -49,9 +49,9 @@ namespace PlayerIOClient.Internal
 
         /// <summary>
         /// Sizes an embedded message including its length prefix, which must match what
-        /// MessageOutputWriter.WriteMessage emits.
+        /// CodedOutputStream.WriteMessage emits.
         /// </summary>
-        public static int GetMessageSize(identifier1058 message, object sizeCacheId)
+        public static int GetMessageSize(IMessage message, object sizeCacheId)
         {
             int messageSize = message.CalculateSize(sizeCacheId);
             // The prefix is the body length as a varint, so a 200-byte body takes 2 + 200 = 202
@@ -60,11 +60,11 @@ namespace PlayerIOClient.Internal
         }
     }
 
-    class MessageOutputWriter
+    class CodedOutputStream
     {
         private identifier1071 output;
 
-        public MessageOutputWriter(byte[] output)
+        public CodedOutputStream(byte[] output)
         {
             this.output = identifier1071.CreateInstance(output);
         }
@@ -74,7 +74,7 @@ namespace PlayerIOClient.Internal
             output.Flush();
         }
 
-        public void WriteTag(int fieldNumber, identifier1062 type)
+        public void WriteTag(int fieldNumber, WireType type)
         {
             output.WriteTag(fieldNumber, type);
         }
@@ -123,7 +123,7 @@ namespace PlayerIOClient.Internal
         /// Writes the length prefix and then the body. Pass the same sizeCacheId to both steps so
         /// the prefix agrees with the bytes that Serialize writes.
         /// </summary>
-        public void WriteMessage(identifier1058 message, object sizeCacheId)
+        public void WriteMessage(IMessage message, object sizeCacheId)
         {
             int messageSize = message.CalculateSize(sizeCacheId);
             output.WriteRawVarint32((uint)messageSize);
@@ -134,7 +134,7 @@ namespace PlayerIOClient.Internal
     class MessageSerializer
     {
         public static T Deserialize<T>(System.IO.Stream stream)
-            where T : identifier1058, new()
+            where T : IMessage, new()
         {
             // For reference types default(T) is null, so a new instance is created here.
             T instance = (default(T) != null) ? default(T) : System.Activator.CreateInstance<T>();
@@ -142,9 +142,9 @@ namespace PlayerIOClient.Internal
             return instance;
         }
 
-        public static void Deserialize(System.IO.Stream stream, identifier1058 instance)
+        public static void Deserialize(System.IO.Stream stream, IMessage instance)
         {
-            instance.Deserialize(new identifier1082(stream));
+            instance.Deserialize(new CodedInputStream(stream));
         }
 
         /// <summary>
@@ -152,11 +152,11 @@ namespace PlayerIOClient.Internal
         /// it. A fresh sizeCacheId per call keeps sizes from other serializations out of the
         /// calculation.
         /// </summary>
-        public static byte[] Serialize(identifier1058 msg)
+        public static byte[] Serialize(IMessage msg)
         {
             object sizeCacheId = new object();
             byte[] msgData = new byte[msg.CalculateSize(sizeCacheId)];
-            MessageOutputWriter cos = new MessageOutputWriter(msgData);
+            CodedOutputStream cos = new CodedOutputStream(msgData);
             msg.Serialize(cos, sizeCacheId);
             // Flush so any buffered bytes reach msgData before it is returned.
             cos.Flush();
@@ -216,7 +216,7 @@ namespace PlayerIOClient.Internal
                     return IOSPlayCodeStorage.GetPlayCodes();
 
                 case UnityEngine.RuntimePlatform.Android:
-                    var andServiceClass = new identifier1034();
+                    var andServiceClass = new AndroidJavaProxy();
                     // The Java class name and the method names must match the native Android side.
                     andServiceClass.Setup("com.playerio.PlayCodeStorage", new object[0]);
                     var playCodes = andServiceClass.Call<string>("getPlayCodes", new object[0]);
@@ -236,7 +236,7 @@ namespace PlayerIOClient.Internal
             switch (UnityEngine.Application.platform)
             {
                 case UnityEngine.RuntimePlatform.Android:
-                    var andServiceClass = new identifier1034();
+                    var andServiceClass = new AndroidJavaProxy();
                     andServiceClass.Setup("com.playerio.PlayCodeStorage", new object[0]);
                     andServiceClass.Call("setPlayCodes", new object[] { string.Join("|", playCodes.ToArray()) });
                     break;

@@ -5,7 +5,7 @@ namespace PlayerIOClient.Internal
 {
     class YahooCore : Yahoo
     {
-        internal PlayerIOChannel Channel;
+        internal ApiChannel Channel;
         private YahooProfiles profiles;
         private YahooRelations relations;
         private string userToken;
@@ -14,9 +14,9 @@ namespace PlayerIOClient.Internal
         /// Shows the dialog through the channel's apiChannel. A null callback is allowed, and then
         /// the dialog result is dropped.
         /// </summary>
-        internal static void ShowDialog(string dialog, Dictionary<string, string> arguments, PlayerIOChannel channel, Callback<Dictionary<string, string>> callback)
+        internal static void ShowDialog(string dialog, Dictionary<string, string> arguments, ApiChannel channel, Callback<Dictionary<string, string>> callback)
         {
-            PlayerIOClient.Internal.PlayerIO.ShowDialog(dialog, arguments, channel.apiChannel, delegate (Dictionary<string, string> result)
+            PlayerIOClient.Internal.PlayerIO.ShowDialog(dialog, arguments, channel, delegate (Dictionary<string, string> result)
             {
                 if (callback != null) callback(result);
             });
