@@ -275,6 +275,7 @@ public class LoginRegister : MonoBehaviour
 
     public void ConnectGamePlay(FakePlayerID fakeplayer,string roomname, System.Action<bool> handler = null)
     {
+        connectgameplayroom = roomname;
 
         MyDebug.Log("Starting");
         if (Singleton<PlayerProfile>.Instance.playerdb != null && !string.Equals(Singleton<PlayerProfile>.Instance.playerdb.facebookid, fakeplayer.userid))

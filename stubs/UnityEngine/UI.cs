@@ -67,5 +67,6 @@ namespace UnityEngine.UI
     }
 }
 
-namespace UnityEngine.SocialPlatforms { }
-namespace UnityEngine.SocialPlatforms.Impl { }
+// A namespace is seen by other assemblies only through a type in it.
+namespace UnityEngine.SocialPlatforms { public interface ISocialPlatform { } }
+namespace UnityEngine.SocialPlatforms.Impl { public class UserProfile { } }

@@ -1,0 +1,8 @@
+public enum POUCHTYPE
+{
+	NONE,
+	MONEY,
+	TICKET,
+	CHIPS,
+	POWERUP
+}
