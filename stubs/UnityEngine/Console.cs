@@ -17,7 +17,8 @@ namespace UnityEngine
 
         static T find<T>(string name) where T : Component
         {
-            return Engine.Objects().Where(g => g.name == name && g.activeInHierarchy).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
+            GameObject g = GameObject.Find(name);
+            return g == null ? null : g.GetComponent<T>();
         }
 
         /// <summary>Runs frames in real time and carries out each typed command; returns at quit or
@@ -27,13 +28,14 @@ namespace UnityEngine
             var lines = new BlockingCollection<string>();
             new Thread(() => { string l; while ((l = input.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
             var clock = Stopwatch.StartNew();
-            double last = 0, waitUntil = 0;
+            double gameTime = 0, waitUntil = 0;
             while (true)
             {
+                // Frames of a fixed 20 ms catch up with real time, so fast objects move in small steps.
                 double now = clock.Elapsed.TotalSeconds;
-                Engine.Frame((float)Math.Min(0.1, now - last));
-                last = now;
-                Thread.Sleep(20);
+                for (int i = 0; i < 10 && gameTime + 0.02 <= now; i++, gameTime += 0.02) Engine.Frame(0.02f);
+                gameTime = Math.Max(gameTime, now - 0.02);
+                Thread.Sleep(5);
                 if (now < waitUntil) continue;
                 string line;
                 if (!lines.TryTake(out line))
@@ -69,7 +71,8 @@ namespace UnityEngine
                     return "";
                 case "press":
                 case "release":
-                    var h = Engine.Objects().Where(g => g.name == name && g.activeInHierarchy).SelectMany(g => g.components).FirstOrDefault(c => c is IPointerDownHandler);
+                    GameObject held = GameObject.Find(name);
+                    var h = held == null ? null : held.GetComponent<IPointerDownHandler>();
                     if (h == null) return "no active held button " + name;
                     if (w[0] == "press") ((IPointerDownHandler)h).OnPointerDown(new PointerEventData());
                     else ((IPointerUpHandler)h).OnPointerUp(new PointerEventData());

@@ -28,7 +28,15 @@ namespace UnityEngine
         /// <summary>Removes every object and timer: a new, empty scene.</summary>
         public static void Reset()
         {
-            lock (objects) objects.Clear();
+            lock (objects)
+            {
+                foreach (GameObject g in objects)
+                {
+                    g.destroyed = true;
+                    foreach (Component c in g.components) c.destroyed = true;
+                }
+                objects.Clear();
+            }
             invokes.Clear(); coroutines.Clear(); destroys.Clear(); touching.Clear();
             Time.time = 0f;
         }
@@ -54,7 +62,12 @@ namespace UnityEngine
         {
             MethodInfo m = find(target.GetType(), name);
             if (m == null) return;
-            try { m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { argument }); }
+            try
+            {
+                // A message method that returns an IEnumerator (an IEnumerator Start) runs as a coroutine.
+                if (m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { argument }) is IEnumerator routine)
+                    StartCoroutine(target, routine);
+            }
             catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
         }
 

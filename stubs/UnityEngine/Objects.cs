@@ -81,6 +81,9 @@ namespace UnityEngine
             if (before != activeInHierarchy) Engine.ActivationChanged(this, activeInHierarchy);
         }
 
+        /// <summary>The first active object with this name, or null.</summary>
+        public static GameObject Find(string name) { return Engine.Objects().FirstOrDefault(g => g.name == name && g.activeInHierarchy); }
+
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
         public Component AddComponent(Type type)
