@@ -122,7 +122,8 @@ public class HelicopterControl : MonoBehaviour
 	{
 		GameObject target = NearestEnemy();
 		BulletFire fire = SpawnBullet(target);
-		fire.ActivateDestroyMissile(bulletlife, target);
+		// A missile locks on to aircraft only; BulletFire finds troops itself once it is under way.
+		fire.ActivateDestroyMissile(bulletlife, target != null && target.GetComponent<AI>() != null ? target : null);
 		GameServer.Instance.loginregpage.SendMissileFire(bulletlife, TargetId(target));
 	}
 
