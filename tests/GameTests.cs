@@ -14,6 +14,7 @@ public class GameTests
         using (var server = new TestServer())
         {
             StartGame(server);
+            RunUntil(() => server.Logged("SaveObjectChanges Leaderboard/p1lodcash"));
             Assert.False(Shown("LoadingPage"));
             Assert.False(Shown("LoadResources"));
             Assert.Equal("Alice", GameObject.Find("nameInput").GetComponent<UnityEngine.UI.InputField>().text);

@@ -28,7 +28,9 @@ sealed class TestServer : IDisposable
 
     void Log(string line) { lock (log) log.Add(line); }
 
-    public bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
+    public bool Logged(string text) { return Count(text) > 0; }
+
+    public int Count(string text) { lock (log) return log.Count(l => l.Contains(text)); }
 
     /// <summary>Stops the server, dropping every connection, and starts a new one on the same ports.</summary>
     public void Restart()
@@ -82,8 +84,25 @@ static class Helpers
     {
         var login = SceneBuilder.Build(new Settings { ApiEndpoint = server.Server.ApiEndpoint, PlayerId = id, PlayerName = name, FacebookTestId = facebookId });
         RunUntil(() => Shown("MainPage"));
-        RunUntil(() => server.Logged("SaveObjectChanges Leaderboard/" + id + "lodcash"));
         return login;
+    }
+
+    /// <summary>Starts the game and presses Play; the match runs in the first four-player room.</summary>
+    public static GamePlay StartMatch(TestServer server)
+    {
+        StartGame(server);
+        Click("playonline");
+        RunUntil(() => Shown("GamePlay"));
+        return (GamePlay)Displayer.Instance.GetTargetViewer(typeof(GamePlay));
+    }
+
+    /// <summary>A second player, as a plain library client, in the match room at the given spot.</summary>
+    public static Connection OtherPlayer(List<Message> inbox, float x = 30f, int plane = 0)
+    {
+        Connection other = Join(SignIn("p2"), SceneBuilder.FourRooms[0], inbox);
+        other.Send("TargetPos", "p2", x, 3.6f, 0f, 0f, 0f, 0f, 1f);
+        other.Send("SendDetail", "Bob", "p2", plane, "");
+        return other;
     }
 
     public static bool Shown(string page) { return GameObject.Find(page + "View") != null; }

@@ -104,6 +104,15 @@ public class HelicopterControl : MonoBehaviour
 		return fire;
 	}
 
+	/// <summary>
+	/// The target when it is an aircraft: BulletFire's enemy must be one, and it finds troops itself
+	/// once under way.
+	/// </summary>
+	static GameObject AimedAircraft(GameObject target)
+	{
+		return target != null && target.GetComponent<AI>() != null ? target : null;
+	}
+
 	static string TargetId(GameObject target)
 	{
 		AI ai = target != null ? target.GetComponent<AI>() : null;
@@ -115,6 +124,8 @@ public class HelicopterControl : MonoBehaviour
 		GameObject target = NearestEnemy();
 		BulletFire fire = SpawnBullet(target);
 		fire.ActivateDestroy(bulletlife, target != null ? target.transform.position : transform.position + transform.forward);
+		// BulletFire looks for targets only after half a second, so an aircraft aimed at is handed over now.
+		fire.enemy = AimedAircraft(target);
 		GameServer.Instance.loginregpage.SendFire(bulletlife, TargetId(target));
 	}
 
@@ -122,8 +133,7 @@ public class HelicopterControl : MonoBehaviour
 	{
 		GameObject target = NearestEnemy();
 		BulletFire fire = SpawnBullet(target);
-		// A missile locks on to aircraft only; BulletFire finds troops itself once it is under way.
-		fire.ActivateDestroyMissile(bulletlife, target != null && target.GetComponent<AI>() != null ? target : null);
+		fire.ActivateDestroyMissile(bulletlife, AimedAircraft(target));
 		GameServer.Instance.loginregpage.SendMissileFire(bulletlife, TargetId(target));
 	}
 

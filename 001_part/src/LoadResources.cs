@@ -21,6 +21,8 @@ public class LoadResources : TargetBaseViewer<LoadResources>
 			yield return null;
 		}
 		LoginRegister login = GameServer.Instance.loginregpage;
+		// The picture others see comes with SendDetail.
+		PlayerProfile.Instance.downloadurl = login.fakeplayers[0].userpic;
 		login.SimpleLobbyConnect(login.fakeplayers[0]);
 	}
 
