@@ -112,7 +112,8 @@ namespace PlayerIOClient.Internal
     }
 
     /// <summary>
-    /// A memory stream that a message is written into, with room kept for its length in front.
+    /// A memory stream that messages are written into; the serializer moves back in it to write a
+    /// message's length in front of the message.
     /// </summary>
     class PositionalStream : MemoryStream
     {

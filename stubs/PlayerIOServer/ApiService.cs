@@ -93,7 +93,7 @@ namespace PlayerIOServer
                     case "13":
                         {
                             var args = read<ApiChannel.Dnet_PlayerAuthenticationRequest>(request.Body);
-                            user = DataConverters.Convert(args.AuthenticationArguments).TryGetValue("userId", out user) ? user : null;
+                            DataConverters.Convert(args.AuthenticationArguments).TryGetValue("userId", out user);
                             if (string.IsNullOrEmpty(user)) throw new PlayerIOError(ErrorCode.InvalidAuth, "Authentication needs a userId argument");
                             token = Guid.NewGuid().ToString("N");
                             lock (users) users[token] = user;
