@@ -58,7 +58,8 @@ public class MatchTests
             other.Send("TargetPos", "p2", 60f, 3.6f, 10f, 0f, 0f, 0f, 1f);
             RunUntil(() => Vector3.Distance(ai.transform.position, new Vector3(60f, 3.6f, 10f)) < 0.1f, 5f);
 
-            other.Send("Leave", 1);
+            // A dropped connection leaves the room as "Leave" does.
+            other.Disconnect();
             RunUntil(() => gp.ais.Count == 0);
             Assert.Null(GameObject.Find("ainame"));
         }
