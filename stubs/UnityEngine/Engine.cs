@@ -99,11 +99,6 @@ namespace UnityEngine
             invokes.Add(new Pending { target = target, method = method, at = Time.time + delay });
         }
 
-        internal static void CancelInvoke(MonoBehaviour target, string method)
-        {
-            invokes.RemoveAll(p => p.target == (object)target && p.method == method);
-        }
-
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             var c = new Coroutine { owner = owner };

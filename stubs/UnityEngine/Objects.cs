@@ -96,7 +96,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault(); }
-        public T GetComponentInChildren<T>() { return transform.Descendants().Select(d => d.gameObject.GetComponent<T>()).FirstOrDefault(c => c != null); }
     }
 
     public class Component : Object
@@ -106,7 +105,6 @@ namespace UnityEngine
         public Transform transform { get { return owner.transform; } }
         public override string name { get { return owner.name; } set { owner.name = value; } }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
     }
 
     public class Behaviour : Component
@@ -126,21 +124,12 @@ namespace UnityEngine
         public abstract bool keepWaiting { get; }
     }
 
-    public class WaitForSeconds : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSeconds(float seconds) { until = Time.time + seconds; }
-        public override bool keepWaiting { get { return Time.time < until; } }
-    }
-
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
 
         /// <summary>Calls the named method (private ones too) once, after the delay.</summary>
         public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }
-
-        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
     }
@@ -200,8 +189,6 @@ namespace UnityEngine
             position += relativeTo == Space.World ? translation : rotation * translation;
         }
 
-        public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
-
         internal IEnumerable<Transform> Descendants()
         {
             yield return this;
@@ -223,10 +210,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture;
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, name = texture == null ? "sprite" : texture.name };
+            return new Sprite { name = texture == null ? "sprite" : texture.name };
         }
     }
 
