@@ -87,26 +87,26 @@ public class AI : MonoBehaviour
 		return other != null ? other.gameObject : null;
 	}
 
-	BulletFire Shoot(GameObject target)
+	/// <summary>
+	/// A shot of this player's aimed at the target, else straight ahead.
+	/// </summary>
+	BulletFire Shoot(GameObject target, out Vector3 aim)
 	{
-		Vector3 aim = target != null ? target.transform.position - transform.position : transform.forward;
-		GameObject bullet = Instantiate(bulletprefab, transform.position, Quaternion.LookRotation(aim));
-		BulletFire fire = bullet.GetComponent<BulletFire>();
-		fire.playerfirer = aiid;
-		bullet.SetActive(true);
-		return fire;
+		aim = target != null ? target.transform.position : transform.position + transform.forward;
+		return Utils.SpawnBullet(bulletprefab, transform.position, aim, aiid);
 	}
 
 	public void FireBullet(float destroytime, string target)
 	{
-		GameObject t = TargetOf(target);
-		Shoot(t).ActivateDestroy(destroytime, t != null ? t.transform.position : transform.position + transform.forward);
+		Vector3 aim;
+		Shoot(TargetOf(target), out aim).ActivateDestroy(destroytime, aim);
 	}
 
 	public void FireMissile(float destroytime, string target)
 	{
+		Vector3 aim;
 		GameObject t = TargetOf(target);
-		Shoot(t).ActivateDestroyMissile(destroytime, t);
+		Shoot(t, out aim).ActivateDestroyMissile(destroytime, t);
 	}
 
 	public void MinusCounter()

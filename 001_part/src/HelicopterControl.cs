@@ -94,14 +94,13 @@ public class HelicopterControl : MonoBehaviour
 		return Utils.FindClosestEnemy(enemies, gameObject);
 	}
 
-	BulletFire SpawnBullet(GameObject target)
+	/// <summary>
+	/// A bullet aimed at the target, else straight ahead.
+	/// </summary>
+	BulletFire SpawnBullet(GameObject target, out Vector3 aim)
 	{
-		Vector3 aim = target != null ? target.transform.position - transform.position : transform.forward;
-		GameObject bullet = Instantiate(bulletprefab, transform.position, Quaternion.LookRotation(aim));
-		BulletFire fire = bullet.GetComponent<BulletFire>();
-		fire.playerfirer = GameServer.Instance.loginregpage.fbkey;
-		bullet.SetActive(true);
-		return fire;
+		aim = target != null ? target.transform.position : transform.position + transform.forward;
+		return Utils.SpawnBullet(bulletprefab, transform.position, aim, GameServer.Instance.loginregpage.fbkey);
 	}
 
 	/// <summary>
@@ -122,8 +121,9 @@ public class HelicopterControl : MonoBehaviour
 	public void Fire()
 	{
 		GameObject target = NearestEnemy();
-		BulletFire fire = SpawnBullet(target);
-		fire.ActivateDestroy(bulletlife, target != null ? target.transform.position : transform.position + transform.forward);
+		Vector3 aim;
+		BulletFire fire = SpawnBullet(target, out aim);
+		fire.ActivateDestroy(bulletlife, aim);
 		// BulletFire looks for targets only after half a second, so an aircraft aimed at is handed over now.
 		fire.enemy = AimedAircraft(target);
 		GameServer.Instance.loginregpage.SendFire(bulletlife, TargetId(target));
@@ -132,7 +132,8 @@ public class HelicopterControl : MonoBehaviour
 	public void MissileFire()
 	{
 		GameObject target = NearestEnemy();
-		BulletFire fire = SpawnBullet(target);
+		Vector3 aim;
+		BulletFire fire = SpawnBullet(target, out aim);
 		fire.ActivateDestroyMissile(bulletlife, AimedAircraft(target));
 		GameServer.Instance.loginregpage.SendMissileFire(bulletlife, TargetId(target));
 	}

@@ -20,11 +20,8 @@ public class TroopAI : MonoBehaviour
 			return;
 		}
 		Vector3 target = HelicopterControl.instance.transform.position;
-		GameObject bullet = Instantiate(bulletprefab, transform.position, Quaternion.LookRotation(target - transform.position));
-		BulletFire fire = bullet.GetComponent<BulletFire>();
-		fire.playerfirer = name;
+		BulletFire fire = Utils.SpawnBullet(bulletprefab, transform.position, target, name);
 		fire.isAITroopBullet = true;
-		bullet.SetActive(true);
 		fire.ActivateDestroy(Vector3.Distance(transform.position, target) / fire.speed + bulletspeedmargin, target);
 	}
 

@@ -69,6 +69,18 @@ public static class Utils
 		callback(string.IsNullOrEmpty(www.error) ? www.texture : null);
 	}
 
+	/// <summary>
+	/// A shot from the prefab at from, facing aim, fired by firer.
+	/// </summary>
+	public static BulletFire SpawnBullet(GameObject prefab, Vector3 from, Vector3 aim, string firer)
+	{
+		GameObject bullet = UnityEngine.Object.Instantiate(prefab, from, Quaternion.LookRotation(aim - from));
+		BulletFire fire = bullet.GetComponent<BulletFire>();
+		fire.playerfirer = firer;
+		bullet.SetActive(true);
+		return fire;
+	}
+
 	public static List<T> Clone<T>(this List<T> list)
 	{
 		return new List<T>(list);
