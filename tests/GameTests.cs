@@ -33,6 +33,7 @@ public class GameTests
         using (var server = new TestServer())
         {
             StartGame(server);
+            RunUntil(() => server.Logged("SaveObjectChanges Leaderboard/p1lodcash"));
             var field = GameObject.Find("nameInput").GetComponent<UnityEngine.UI.InputField>();
             field.text = "Zed";
             field.onEndEdit.Invoke("Zed");

@@ -127,8 +127,9 @@ namespace PlayerIOServer
                         {
                             var args = read<ApiChannel.Dnet_SaveObjectChangesRequest>(request.Body);
                             signedIn(user);
+                            List<string> versions = database.Save(args.Changesets, args.CreateIfMissing);
                             log("API SaveObjectChanges " + string.Join(",", (args.Changesets ?? new List<ApiChannel.Dnet_PropertySetMessage>()).Select(c => c.Table + "/" + c.Key + " " + string.Join(" ", (c.Changes ?? new List<ApiChannel.Dnet_ObjectProperty>()).Select(p => p.Name + (p.Value == null ? "-" : ""))))));
-                            return frame(null, new ApiChannel.Dnet_SaveObjectChangesResult { Versions = database.Save(args.Changesets, args.CreateIfMissing) });
+                            return frame(null, new ApiChannel.Dnet_SaveObjectChangesResult { Versions = versions });
                         }
                     default:
                         throw new PlayerIOError(ErrorCode.UnsupportedMethod, "Unknown API method " + method);
