@@ -48,7 +48,13 @@ public class GameTests
         string seed = "{\"Leaderboard\": {\"blodcash\": {\"Name\": \"Bob\", \"Id\": \"b\", \"NumberOfCollected\": 30}, \"clodcash\": {\"Name\": \"Carol\", \"Id\": \"c\", \"NumberOfCollected\": 70}}}";
         using (var server = new TestServer(seed))
         {
-            StartGame(server);
+            // Asked for before the scene has signed in: the lobby connect it starts brings the board.
+            LoginRegister login = SceneBuilder.Build(new Settings { ApiEndpoint = server.Server.ApiEndpoint, PlayerId = "p1", PlayerName = "Alice" });
+            List<LeaderboardPacket> board = null;
+            login.LoadLeaderboard(b => board = b);
+            RunUntil(() => board != null);
+            Assert.Equal(new[] { "Carol", "Bob" }, board.Select(b => b.username));
+            RunUntil(() => Shown("MainPage"));
             Click("leaderboardbtn");
             RunUntil(() => Shown("LeaderboardPage"));
             Assert.False(Shown("MainPage"));
@@ -93,7 +99,16 @@ public class GameTests
         Assert.Throws<Exception>(() => db.MinusCoin(5001));
 
         db.usernameaction("Alice");
-        Assert.Equal("Alice", new PlayerDB().getLocalPlayerDB().username);
+        Assert.Contains("Player Data is saved", MyDebug.logstring);
+        db.passwordaction("secret1");
+        Assert.DoesNotContain("secret1", PlayerPrefs.GetString("LocalDB"));
+        PlayerDB local = new PlayerDB().getLocalPlayerDB();
+        Assert.Equal("Alice", local.username);
+        Assert.Equal("0.00", local.GetCoin);
+
+        // The log report keeps its last 1000 characters.
+        for (int i = 0; i < 5; i++) MyDebug.Log(new string('x', 300));
+        Assert.Equal(1000, MyDebug.logreport.Length);
     }
 
     [Fact]
@@ -106,7 +121,13 @@ public class GameTests
             RunUntil(() => server.Logged("Room Lobby joined by fb77"));
             Assert.Equal("Logout", Text("loginlabel"));
             Assert.Equal(1, PlayerPrefs.GetInt("FbLogin"));
-            RunUntil(() => server.Logged("LoadMulti Leaderboard/fb77lodcash"));
+            // The account's new record fills a new player record; one held is kept for another id.
+            RunUntil(() => server.Logged("SaveObjectChanges Leaderboard/fb77lodcash"));
+            PlayerDB account = PlayerProfile.Instance.playerdb;
+            Assert.Equal(5000, account.coinpouch.GetPouch);
+            PlayerProfile.Instance.SetFacebookProfile("p1", "Alice");
+            Assert.Same(account, PlayerProfile.Instance.playerdb);
+            Assert.Equal("p1", account.facebookid);
 
             Click("loginbutton");
             Assert.Equal("Login", Text("loginlabel"));
@@ -127,6 +148,55 @@ public class GameTests
             Assert.Equal(2, ((WeaponSelect)Displayer.Instance.GetTargetViewer(typeof(WeaponSelect))).currentIndex);
             Assert.True(Shown("MainPage"));
             Assert.False(Shown("WeaponSelect"));
+        }
+    }
+
+    [Fact]
+    public void ANewDayRefillsTheSpinsOnEverySignIn()
+    {
+        using (var server = new TestServer())
+        {
+            foreach (string key in new[] { "p1lodcash", "fb77lodcash", "g5lodcash" })
+                StoreRecord(server, key, DateTime.Now.AddDays(-1), spins: 2);
+            LoginRegister login = StartGame(server, facebookId: "fb77");
+            PlayerDB db = PlayerProfile.Instance.playerdb;
+            Assert.Equal(5, db.spinamount);
+
+            db.spinamount = 0;
+            login.ConnectInLobby(login.fakeplayers[0], "HeliLobby2");
+            RunUntil(() => db.spinamount == 5);
+
+            db.spinamount = 0;
+            login.ConnectByGooglePlus("5", "Gina", string.Empty, string.Empty);
+            RunUntil(() => db.spinamount == 5);
+
+            Click("loginbutton");
+            RunUntil(() => PlayerProfile.Instance.playerdb != db && PlayerProfile.Instance.playerdb.spinamount == 5);
+        }
+    }
+
+    [Fact]
+    public void BusyRoomsAreLeftOutAndWithNoneFreeOnlyTheLobbyIsJoined()
+    {
+        string seed = "{\"LobbyRoomInfos\": {\"a\": {\"Room\": \"HeliLobby2\", \"Users\": 21}, \"b\": {\"Room\": \"Old1\", \"Users\": 22}, \"c\": {\"Room\": \"HeliLobby1\", \"Users\": 23}},"
+            + " \"TwoRoomInfos\": {\"a\": {\"Room\": \"HeliTwo1\", \"Users\": 2}, \"b\": {\"Room\": \"HeliTwo2\", \"Users\": 3}},"
+            + " \"FourRoomInfos\": {\"a\": {\"Room\": \"HeliFour1\", \"Users\": 0, \"GameMode\": 1}, \"b\": {\"Room\": \"HeliFour2\", \"Users\": 41}}}";
+        using (var server = new TestServer(seed))
+        {
+            // Every lobby is busy: the first is joined all the same.
+            LoginRegister login = StartGame(server);
+            Assert.True(server.Logged("Room HeliLobby1 joined by p1"));
+
+            List<string> log = CaptureLog();
+            login.LoadTwoRoomInfos();
+            RunUntil(() => server.Logged("LoadKeysFrom TwoRoomInfos"));
+            Click("playonline");
+            RunUntil(() => server.Logged("LoadKeysFrom FourRoomInfos"));
+            Engine.RunFor(1f);
+            Assert.False(server.Logged("Room HeliTwo"));
+            Assert.False(server.Logged("Room HeliFour"));
+            Assert.True(Shown("MainPage"));
+            Assert.DoesNotContain(log, l => l.StartsWith("Error:"));
         }
     }
 

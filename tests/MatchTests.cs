@@ -133,11 +133,7 @@ public class MatchTests
         using (var server = new TestServer())
         {
             // A returning player whose stored best is 1000.
-            DatabaseObject stored = Load(SignIn("checker"), "Leaderboard", "p1lodcash");
-            stored.Set("coin", 10d).Set("chips", 1d).Set("powerups", 1d).Set("DateTime", DateTime.Now).Set("Name", "Alice")
-                .Set("NumberofSpins", 5).Set("numberofwin", 0).Set("numberofloose", 0).Set("totalplay", 0).Set("PlayersDestroyed", 0).Set("NumberOfCollected", 1000);
-            stored.Save();
-            RunUntil(() => server.Logged("SaveObjectChanges Leaderboard/p1lodcash"));
+            StoreRecord(server, "p1lodcash", DateTime.Now, best: 1000);
 
             GamePlay gp = StartMatch(server);
             var spawner = GameObject.Find("DiamondSpawner").GetComponent<DiamondSpawner>();
@@ -154,6 +150,8 @@ public class MatchTests
             int score = before + 5;
             Assert.Equal(score, PlayerProfile.Instance.NumberOfCollected);
             Assert.Equal(score.ToString(), Text("playerscore"));
+            // The next spawn pass puts a new diamond in the picked one's place.
+            RunUntil(() => spawner.diamondspawners.All(d => d != null), 6f);
 
             // Troop bullets lower maxcounter alone; the helicopter ends the match when it runs out.
             int saves = server.Count("SaveObjectChanges Leaderboard/p1lodcash");

@@ -79,6 +79,16 @@ static class Helpers
         return result;
     }
 
+    /// <summary>Stores a returning player's record, with every field the game reads, last saved at saved.</summary>
+    public static void StoreRecord(TestServer server, string key, DateTime saved, int best = 0, int spins = 5)
+    {
+        DatabaseObject stored = Load(SignIn("checker"), "Leaderboard", key);
+        stored.Set("coin", 10d).Set("chips", 1d).Set("powerups", 1d).Set("DateTime", saved).Set("Name", "Alice")
+            .Set("NumberofSpins", spins).Set("numberofwin", 0).Set("numberofloose", 0).Set("totalplay", 0).Set("PlayersDestroyed", 0).Set("NumberOfCollected", best);
+        stored.Save();
+        RunUntil(() => server.Logged("SaveObjectChanges Leaderboard/" + key));
+    }
+
     /// <summary>Builds the scene as the start does, against the server, and runs it until MainPage shows.</summary>
     public static LoginRegister StartGame(TestServer server, string id = "p1", string name = "Alice", string facebookId = null)
     {

@@ -38,7 +38,7 @@ public class DiamondSpawner : MonoBehaviour
 			for(int i  = 0; i < diamondspawners.Count; i++)
 			{
 				// A picked-up diamond leaves an entry that compares equal to null under Unity's
-				// overload; each such entry spawns a new diamond.
+				// overload; each such entry spawns a new diamond that takes its place.
 				if(diamondspawners[i] == null)
 				{					
 					// Random spot within 50 units of the helicopter on x and z at a fixed height,
@@ -48,6 +48,7 @@ public class DiamondSpawner : MonoBehaviour
 					GameObject spawneritem = Instantiate(diamondprefab, new Vector3(randomx, 3.600001f, randomz), Quaternion.identity) as GameObject;	
 					spawneritem.transform.parent = parentobject.transform;
 					spawneritem.SetActive(true);
+					diamondspawners[i] = spawneritem;
 				}
 			}
 		}

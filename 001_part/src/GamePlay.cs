@@ -95,7 +95,7 @@ using UnityEngine.UI;
 	
 		/// <summary>
 		/// A remote id removes that aircraft. The local id starts the death sequence, but only
-		/// while this screen is shown.
+		/// while this screen is shown and no death has started yet.
 		/// </summary>
 		void AIDestroyPlayerAction (string obj)
 		{
@@ -110,7 +110,8 @@ using UnityEngine.UI;
 				}
 
 			} else {
-				if (hidedobject.activeSelf) {
+				if (hidedobject.activeSelf && !isdead) {
+					isdead = true;
 					SoundManager.instance.LeaveGamePlaySound ();
 					HelicopterControl.instance.SpawnDestroyer ();
 					Invoke ("ResultScreenShow", 1f);
@@ -287,13 +288,12 @@ using UnityEngine.UI;
 				SoundManager.instance.PlayButton ();
 			}
 			missileText.text = PlayerProfile.Instance.Missile.ToString ();
-			// Both this and AmoMissileOff set isAmomissile to true, so the flag never goes back to
-			// false here.
+			// AmoMissileOff sets isAmomissile back to false 0.2s later.
 			Invoke ("AmoMissileOff", 0.2f);
 		}
 		void AmoMissileOff ()
 		{
-			HelicopterControl.instance.isAmomissile = true;
+			HelicopterControl.instance.isAmomissile = false;
 		}
 		private float missilefiretime;
 		[SerializeField]

@@ -41,6 +41,8 @@ public class LoadResources : TargetBaseViewer<LoadResources>
 			}
 			string fbid = result.AccessToken.UserId;
 			string username = PlayerProfile.Instance.playerdb != null ? PlayerProfile.Instance.playerdb.username : fbid;
+			// A new record, as LobbyConnect makes, that ConnectByFb fills from the account's.
+			PlayerProfile.Instance.playerdb = null;
 			PlayerProfile.Instance.SetFacebookProfile(fbid, username);
 			PlayerProfile.Instance.nfacebookid = fbid;
 			PlayerPrefs.SetInt("FbLogin", 1);

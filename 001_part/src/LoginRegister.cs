@@ -130,12 +130,15 @@ public class LoginRegister : MonoBehaviour
                     {
                         clonerooms.RemoveAt(i);
                         belowrooms.RemoveAt(j);
+                        i--;
+                        break;
                     }
                 }
 
             }
             MyDebug.Log("Clone ROoms count " + clonerooms.Count);
-            currentroom = clonerooms[0];
+            // With every lobby busy, the first one is joined all the same.
+            currentroom = clonerooms.Count > 0 ? clonerooms[0] : rec.lobbys[0];
 
 
             Singleton<GameServer>.Instance.loginregpage.LoadUSerName();
@@ -194,12 +197,15 @@ public class LoginRegister : MonoBehaviour
                         {	
                                clonerooms.RemoveAt(i);	
                                belowrooms.RemoveAt(j);	
+                               i--;
+                               break;
                         }	
                 }
 
             }
 			
-            ConnectGameRoom(currentfakeplayer, clonerooms[0], (x) => { });
+            if (clonerooms.Count > 0)
+                ConnectGameRoom(currentfakeplayer, clonerooms[0], (x) => { });
 		}));
         
     }
@@ -252,9 +258,17 @@ public class LoginRegister : MonoBehaviour
                     {
                         clonerooms.RemoveAt(i);
                         belowrooms.RemoveAt(j);
+                        i--;
+                        break;
                     }
                 }
 
+            }
+            // With every room busy the join fails, as a refused join does.
+            if (clonerooms.Count == 0)
+            {
+                EventSender.SendEvent(connector, false);
+                return;
             }
             MyDebug.Log("clonerooms[0]  " + clonerooms[0]);
             ConnectGamePlay(currentfakeplayer, clonerooms[0], connector);
@@ -419,6 +433,7 @@ public class LoginRegister : MonoBehaviour
                             if (days > 0)
                             {
                                 spinpacket = 5;
+                                Singleton<PlayerProfile>.Instance.playerdb.spinamount = spinpacket;
                             }
                             else
                             {
@@ -500,7 +515,7 @@ public class LoginRegister : MonoBehaviour
 
     public void SimpleLobbyConnect()
     {
-        SimpleLobbyConnect(currentfakeplayer, null);
+        SimpleLobbyConnect(currentfakeplayer ?? fakeplayers[0], null);
     }
 
     public void SimpleLobbyConnect(FakePlayerID fakeplayer, System.Action<int> handler = null)
@@ -636,6 +651,7 @@ public class LoginRegister : MonoBehaviour
 							if (days > 0)
 							{
 								spinpacket = 5;
+								Singleton<PlayerProfile>.Instance.playerdb.spinamount = spinpacket;
 							}
 							else
 							{
@@ -913,6 +929,7 @@ public class LoginRegister : MonoBehaviour
                             if (days > 0)
                             {
                                 spinpacket = 5;
+                                Singleton<PlayerProfile>.Instance.playerdb.spinamount = spinpacket;
                             }
                             else
                             {
@@ -1043,8 +1060,7 @@ public class LoginRegister : MonoBehaviour
 
                         if (daysgone > 0)
                             spins = 5;
-                        else
-                            profile.playerdb.spinamount = spins;
+                        profile.playerdb.spinamount = spins;
 
                         UpdateCoinSystem();
                         profile.ServerPlayersDestroyed = x.GetInt("PlayersDestroyed", 0);
@@ -1195,6 +1211,10 @@ public class LoginRegister : MonoBehaviour
 
     void Disconnection(object sender, string m)
     {
+        if (gplay == null)
+        {
+            gplay = Singleton<Displayer>.Instance.GetTargetViewer(typeof(GamePlay)) as GamePlay;
+        }
 
         EventSender.SendEvent(gplay.disconnectserver);
     }

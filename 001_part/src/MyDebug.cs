@@ -18,7 +18,6 @@ public class MyDebug
         {
             logstring.RemoveAt(0);
         }
-        logstring.Clear();
     }
     public static void LogB(object obj)
     {
@@ -27,7 +26,6 @@ public class MyDebug
         {
             logstring.RemoveAt(0);
         }
-        logstring.Clear();
     }
     public static void LogError(object v)
     {
@@ -37,8 +35,8 @@ public class MyDebug
     {
         // A null or empty value always comes back empty.
         if (string.IsNullOrEmpty(value)) return string.Empty;
-        // Strings over maxLength lose their first 100 characters, so 1050 becomes 950.
-        return value.Length <= maxLength ? value : value.Remove(0,100);
+        // Strings over maxLength keep their last maxLength characters, so 1050 becomes 1000.
+        return value.Length <= maxLength ? value : value.Remove(0, value.Length - maxLength);
       
     }
 }

@@ -76,7 +76,11 @@ public class PlayerDB : System.IDisposable
         ticket = new Pouch<double?>(POUCHTYPE.TICKET);
         powerup = new Pouch<double?>(POUCHTYPE.POWERUP);
         InitialiseEvent();
-
+        usernameaction += UserNameAction;
+        emailaction += EmailAction;
+        passwordaction += PasswordAction;
+        facebookidaction += FacebookIDAction;
+        uniquenameaction += UniqueNameAction;
     }
     public PlayerDB(int _userid, string _rcode, string _point, string _rpoints, double? coinamount, double? chipamount, double? powerupamount)
     {
@@ -116,7 +120,7 @@ public class PlayerDB : System.IDisposable
     {
         get
         {
-            return Utils.MaxThreeSignificantDigits(coinpouch.GetPouch.Value);
+            return Utils.MaxThreeSignificantDigits(coinpouch.GetPouch ?? 0);
 
         }
     }
@@ -124,7 +128,7 @@ public class PlayerDB : System.IDisposable
     {
         get
         {
-            return Utils.MaxThreeSignificantDigits(ticketpouch.GetPouch.Value);
+            return Utils.MaxThreeSignificantDigits(ticketpouch.GetPouch ?? 0);
 
         }
     }
@@ -134,7 +138,7 @@ public class PlayerDB : System.IDisposable
     {
         get
         {
-            return Utils.MaxThreeSignificantDigits(poweruppouch.GetPouch.Value);
+            return Utils.MaxThreeSignificantDigits(poweruppouch.GetPouch ?? 0);
 
         }
     }
@@ -215,7 +219,7 @@ public class PlayerDB : System.IDisposable
     }
     void PasswordAction(string obj)
     {
-        password = obj;
+        password = HashPassword(obj);
         Serialize();
     }
     void EmailAction(string obj)
@@ -227,6 +231,17 @@ public class PlayerDB : System.IDisposable
     {
         username = obj;
         Serialize();
+    }
+
+    /// <summary>
+    /// The password is kept only as a salted PBKDF2 hash ("salt:hash", both base64), so the copy
+    /// saved in the player preferences does not give it away.
+    /// </summary>
+    static string HashPassword(string value)
+    {
+        byte[] salt = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
+        byte[] hash = System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(value, salt, 100000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
+        return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash);
     }
 
     #endregion
@@ -302,7 +317,7 @@ public class PlayerDB : System.IDisposable
     ~PlayerDB()
     {
         coinpouch = money as Pouch<double?>;
-        ticketpouch = money as Pouch<double?>;
+        ticketpouch = ticket as Pouch<double?>;
         coinpouch.incrementevent -= IncrmentCoinAction;
         ticketpouch.incrementevent -= IncrementChipAction;
         coinpouch.decrementevent -= DecrementCoinAction;

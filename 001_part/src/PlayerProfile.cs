@@ -39,9 +39,9 @@ public class PlayerProfile : Singleton<PlayerProfile> {
 	public void SetFacebookProfile(string fbid,string username)
 	{
 		// If new fb id is not there
-		playerdb=new PlayerDB(0,string.Empty,string.Empty,string.Empty,100000d,10000d,10d);
-		// PlayerDB is rebuilt just above, so this compares against the new record's facebookid,
-		// not a previously stored one.
+		if(playerdb==null)
+			playerdb=new PlayerDB(0,string.Empty,string.Empty,string.Empty,100000d,10000d,10d);
+		// A record already held is kept, so this compares against its stored facebookid.
 		if(!string.Equals(playerdb.facebookid,fbid))
 		{
 			// reset uniq name
