@@ -21,6 +21,9 @@ public class ApiChannelTests
             DatabaseObject record = Load(client, "Players", "u1");
             Assert.True(record.ExistsInDatabase);
             Assert.False(server.Logged("API error"));
+
+            new ApiChannel.UnityApiChannel(server.Server.ApiEndpoint).WriteError("game", "boom", null, null, null);
+            RunUntil(() => server.Logged("API WriteError game: boom"));
         }
     }
 

@@ -105,12 +105,26 @@ public class RoomTests
             RunUntil(() => error != null);
             Assert.Contains("Unable to connect", error.Message);
 
+            // A host that does not resolve leaves no endpoint to try.
             client.Multiplayer.DevelopmentServer = null;
+            error = null;
+            client.Multiplayer.GameServerEndpointFilter = list => new List<ServerEndpoint> { new ServerEndpoint("no-such-host.invalid", refusedPort) };
+            client.Multiplayer.CreateJoinRoom("match1", "match1", true, null, null, c => { }, e => error = e);
+            RunUntil(() => error != null);
+            Assert.Contains("no endpoints", error.Message);
+
             client.Multiplayer.GameServerEndpointFilter = list => new[] { new ServerEndpoint("127.0.0.1", refusedPort) }.Concat(list).ToList();
             Connection joined = null;
             client.Multiplayer.CreateJoinRoom("match1", "match1", true, null, null, c => joined = c, e => error = e);
             RunUntil(() => joined != null);
         }
+    }
+
+    static byte[] binary(Message message)
+    {
+        var stream = new PositionalStream();
+        new Serializer().Serialize(message, stream);
+        return stream.GetBytes();
     }
 
     [Fact]
@@ -128,14 +142,36 @@ public class RoomTests
             var reply = new StringBuilder();
             var buffer = new byte[1024];
             client.ReceiveTimeout = 5000;
-            while (!reply.ToString().Contains("Sec-WebSocket-Accept"))
+            while (!reply.ToString().EndsWith("\r\n\r\n", StringComparison.Ordinal))
                 reply.Append(Encoding.UTF8.GetString(buffer, 0, client.GetStream().Read(buffer, 0, buffer.Length)));
-            Assert.Contains("HTTP/1.1 101 WebSocket Protocol Handshake", reply.ToString());
-            Assert.Contains("Sec-WebSocket-Accept: s3pPLMBiTxaQ9kYGzzhZRbK+xOo=", reply.ToString());
+            Assert.StartsWith("HTTP/1.1 101 WebSocket Protocol Handshake\r\n", reply.ToString(), StringComparison.Ordinal);
+            Assert.Contains("\r\nSec-WebSocket-Accept: s3pPLMBiTxaQ9kYGzzhZRbK+xOo=\r\n", reply.ToString());
             Assert.Equal(PlayerIOClient.Internal.ProtocolType.WebsocketRfc6544Binary, agent.ProtocolType);
+
+            // The peer's masked frame carries a message; the agent's message comes back in a frame.
+            byte[] hello = binary(new Message("hello", 5));
+            byte[] mask = { 9, 8, 7, 6 };
+            byte[] frame = new byte[] { 0x82, (byte)(0x80 | hello.Length) }.Concat(mask).Concat(hello.Select((b, i) => (byte)(b ^ mask[i % 4]))).ToArray();
+            client.GetStream().Write(frame, 0, frame.Length);
+            Assert.True(SpinWait.SpinUntil(() => agent.Received.Count == 1, 5000));
+            Assert.Equal("hello", agent.Received[0].Type);
+            Assert.Equal(new object[] { 5 }, agent.Received[0].ToArray());
+            agent.Send(new Message("back", "ok"));
+            byte[] head = new byte[2];
+            client.GetStream().ReadExactly(head, 0, 2);
+            Assert.Equal(0x82, head[0]);
+            byte[] payload = new byte[head[1]];
+            client.GetStream().ReadExactly(payload, 0, payload.Length);
+            Assert.Equal(binary(new Message("back", "ok")), payload);
             agent.Disconnect();
         }
         listener.Stop();
+
+        // A draft-76 frame: 0x00, the message's bytes in base64, 0xFF.
+        var draft = new Agent();
+        byte[] text = Encoding.ASCII.GetBytes(Convert.ToBase64String(binary(new Message("old", true))));
+        draft.ReceivedBytes(new byte[] { (byte)PlayerIOClient.Internal.ProtocolType.WebsocketV76Base64, 0 }.Concat(text).Concat(new byte[] { 0xFF }).ToArray(), 0, text.Length + 3);
+        Assert.Equal("old", draft.Received.Single().Type);
 
         var fresh = new Agent();
         var e = Assert.Throws<Exception>(() => fresh.ReceivedBytes(new byte[] { 0x7F }, 0, 1));

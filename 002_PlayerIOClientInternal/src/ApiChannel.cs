@@ -62,12 +62,12 @@ namespace PlayerIOClient.Internal
         }
 
         /// <summary>
-        /// Sends method 50 through the synchronous overload. The reply carries no fields and is
-        /// discarded.
+        /// Sends method 50 through the callback overload, which every channel supports. The reply
+        /// carries no fields and is discarded.
         /// </summary>
         public void WriteError(string source, string error, string details, string stacktrace, Dictionary<string, string> extraData)
         {
-            this.Call<Dnet_WriteErrorRequest, Dnet_WriteErrorResult, PlayerIOError>(50, new Dnet_WriteErrorRequest { Source = source, Error = error, Details = details, Stacktrace = stacktrace, ExtraData = DataConverters.Convert(extraData) });
+            this.Call<Dnet_WriteErrorRequest, Dnet_WriteErrorResult, PlayerIOError>(50, new Dnet_WriteErrorRequest { Source = source, Error = error, Details = details, Stacktrace = stacktrace, ExtraData = DataConverters.Convert(extraData) }, null, null);
         }
 
         /// <summary>

@@ -135,17 +135,6 @@ namespace PlayerIOClient.Internal
     enum DeepAction { Get, Set, Remove }
 
     /// <summary>
-    /// The dictionary a core reads and writes its values through.
-    /// </summary>
-    public class DictionaryReadonlyWrapper<K, V> : Dictionary<K, V>
-    {
-        public DictionaryReadonlyWrapper(IDictionary<K, V> source)
-            : base(source)
-        {
-        }
-    }
-
-    /// <summary>
     /// Core of an object made in code: empty, and free to be set inside another object.
     /// </summary>
     class ObjectCore : DatabaseCore<string>

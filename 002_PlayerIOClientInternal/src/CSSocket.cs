@@ -233,6 +233,113 @@ namespace PlayerIOClient.Internal
     }
 
     /// <summary>
+    /// The web-socket protocols: each frame carries bytes of the binary message format. RFC 6455
+    /// frames (a peer's frames masked, this side's not) for WebsocketRfc6544Binary; draft-76 frames
+    /// (0x00, the base64 text, 0xFF) for WebsocketV76Base64. Received bytes are kept until a whole
+    /// frame is in, and a close frame disconnects.
+    /// </summary>
+    class WebSocketFraming : IDeserializer
+    {
+        private readonly ProtocolType protocol;
+        private readonly Serializer serializer;
+        private MemoryStream pending = new MemoryStream();
+
+        public WebSocketFraming(ProtocolType protocol, Serializer serializer)
+        {
+            this.protocol = protocol;
+            this.serializer = serializer;
+        }
+
+        public static byte[] Frame(ProtocolType protocol, byte[] payload)
+        {
+            var frame = new MemoryStream();
+            if (protocol == ProtocolType.WebsocketV76Base64)
+            {
+                frame.WriteByte(0);
+                byte[] text = Encoding.ASCII.GetBytes(Convert.ToBase64String(payload));
+                frame.Write(text, 0, text.Length);
+                frame.WriteByte(0xFF);
+                return frame.ToArray();
+            }
+            // A final binary frame; the length takes 7 bits, or 16 or 64 bits after 126 or 127.
+            frame.WriteByte(0x82);
+            if (payload.Length < 126)
+                frame.WriteByte((byte)payload.Length);
+            else
+            {
+                int bytes = payload.Length <= ushort.MaxValue ? 2 : 8;
+                frame.WriteByte(bytes == 2 ? (byte)126 : (byte)127);
+                for (int i = bytes - 1; i >= 0; i--) frame.WriteByte((byte)((long)payload.Length >> (8 * i)));
+            }
+            frame.Write(payload, 0, payload.Length);
+            return frame.ToArray();
+        }
+
+        public void Deserialize(byte[] buffer, int start, int count, PlayerIOAgent agent)
+        {
+            pending.Write(buffer, start, count);
+            byte[] data = pending.ToArray();
+            int offset = 0, used;
+            bool close;
+            byte[] payload;
+            while ((payload = readFrame(data, offset, out used, out close)) != null)
+            {
+                offset += used;
+                if (close)
+                {
+                    agent.Disconnect();
+                    return;
+                }
+                serializer.Deserialize(payload, 0, payload.Length, agent);
+            }
+            pending = new MemoryStream();
+            pending.Write(data, offset, data.Length - offset);
+        }
+
+        /// <summary>
+        /// The payload of the frame at offset, or null while it is not all in. Control frames
+        /// other than close give an empty payload.
+        /// </summary>
+        private byte[] readFrame(byte[] data, int offset, out int used, out bool close)
+        {
+            used = 0;
+            close = false;
+            int available = data.Length - offset;
+            if (protocol == ProtocolType.WebsocketV76Base64)
+            {
+                if (available < 2) return null;
+                close = data[offset] == 0xFF;
+                int end = close ? offset + 1 : Array.IndexOf(data, (byte)0xFF, offset + 1);
+                if (end < 0) return null;
+                used = end - offset + 1;
+                return close ? new byte[0] : Convert.FromBase64String(Encoding.ASCII.GetString(data, offset + 1, end - offset - 1));
+            }
+            if (available < 2) return null;
+            int opcode = data[offset] & 0x0F;
+            bool masked = (data[offset + 1] & 0x80) != 0;
+            long length = data[offset + 1] & 0x7F;
+            int header = 2;
+            if (length >= 126)
+            {
+                int bytes = length == 126 ? 2 : 8;
+                if (available < 2 + bytes) return null;
+                length = 0;
+                for (int i = 0; i < bytes; i++) length = length << 8 | data[offset + 2 + i];
+                header += bytes;
+            }
+            int mask = offset + header;
+            if (masked) header += 4;
+            if (available < header + length) return null;
+            used = header + (int)length;
+            close = opcode == 8;
+            var payload = new byte[opcode >= 8 ? 0 : length];
+            for (int i = 0; i < payload.Length; i++)
+                payload[i] = (byte)(data[offset + header + i] ^ (masked ? data[mask + i % 4] : 0));
+            return payload;
+        }
+    }
+
+    /// <summary>
     /// One HTTP request, collected until its headers and body are in. Header names are kept in
     /// lower case.
     /// </summary>

@@ -16,7 +16,7 @@ namespace PlayerIOClient.Internal
     {
         public object ServerState;
         public bool IsSaving = false;
-        private DictionaryReadonlyWrapper<K, DatabaseValue> _values;
+        private Dictionary<K, DatabaseValue> _values;
         /// <summary>
         /// True while this core hangs under a parent. Set refuses to attach a core that already has
         /// it and sets it on success, and Remove clears it so the detached child can be attached
@@ -33,7 +33,7 @@ namespace PlayerIOClient.Internal
                 {
                     var source = new Dictionary<K, DatabaseValue>();
                     AddInitialValues(source);
-                    _values = new DictionaryReadonlyWrapper<K, DatabaseValue>(source);
+                    _values = source;
                 }
                 return _values;
             }

@@ -151,21 +151,20 @@ namespace PlayerIOClient.Internal
                         if (input[i] >= ' ' && input[i] <= '~') sb.Append(input[i]);
                         else
                         {
-                            if (input[i] < 0xd800 || input[i] > 0xdfff)
+                            // Each half of a surrogate pair gets its own escape, which a script
+                            // joins back into the one character.
+                            char[] hex = new char[4];
+                            int num = (int)input[i];
+                            for (int j = 0; j < 4; j++)
                             {
-                                char[] hex = new char[4];
-                                int num = (int)input[i];
-                                for (int j = 0; j < 4; j++)
-                                {
-                                    int digit = num % 16;
-                                    // Digits are produced lowest first and filled in from the last
-                                    // slot.
-                                    hex[3 - j] = (char)(digit < 10 ? '0' + digit : 'A' + (digit - 10));
-                                    num >>= 4;
-                                }
-                                sb.Append("\\u");
-                                sb.Append(hex);
+                                int digit = num % 16;
+                                // Digits are produced lowest first and filled in from the last
+                                // slot.
+                                hex[3 - j] = (char)(digit < 10 ? '0' + digit : 'A' + (digit - 10));
+                                num >>= 4;
                             }
+                            sb.Append("\\u");
+                            sb.Append(hex);
                         }
                         break;
                 }

@@ -84,6 +84,15 @@ namespace PlayerIOClient.Internal
         /// </summary>
         private void connect(List<IPEndPoint> endpoints, string joinKey, Dictionary<string, bool> dnsExpanded, Dictionary<string, string> joinData, Callback<Connection> successCallback, Callback<PlayerIOError> errorCallback)
         {
+            // With no endpoint left to try, the join fails as when the last one fails.
+            if (endpoints.Count == 0)
+            {
+                if (errorCallback != null)
+                {
+                    fireCallback<PlayerIOError>(errorCallback, new PlayerIOError(ErrorCode.GeneralError, "Unable to connect, no endpoints to try"));
+                }
+                return;
+            }
             if (debugChannel != null)
             {
                 debugChannel("Connecting to: " + endpoints[0].Address + ":" + endpoints[0].Port);
@@ -207,7 +216,10 @@ namespace PlayerIOClient.Internal
             // is never cached.
             if (!flag || array == null)
             {
-                IPHostEntry hostEntry = Dns.GetHostEntry(address);
+                IPHostEntry hostEntry = null;
+                // A name that does not resolve gives no addresses.
+                try { hostEntry = Dns.GetHostEntry(address); }
+                catch (SocketException) { }
                 if (hostEntry != null && hostEntry.AddressList != null)
                 {
                     lock (dnsCache)

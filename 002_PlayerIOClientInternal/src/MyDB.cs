@@ -320,7 +320,10 @@ namespace PlayerIOClient.Internal
 			{
 				// Saves are walked from oldest. The walk stops at the first save whose objects are
 				// still being sent, so no later save overtakes it.
-				for (var saveInfo = queuedSaves.First; saveInfo != null; saveInfo = saveInfo.Next)
+				// The next node is taken before a started save leaves the list, as its Next is
+				// cleared then.
+				LinkedListNode<SaveRequest> following = null;
+				for (var saveInfo = queuedSaves.First; saveInfo != null; saveInfo = following)
 				{
 					var save = saveInfo.Value;
 
@@ -365,6 +368,7 @@ namespace PlayerIOClient.Internal
 						}
 
 
+						following = saveInfo.Next;
 						queuedSaves.Remove(saveInfo);
 						// The objects are marked as saving while the lock is held, so a concurrent
 						// startSaves sees them as busy.

@@ -63,6 +63,8 @@ namespace PlayerIOClient.Internal
             switch (_protocol)
             {
                 case ProtocolType.Binary: deserializer = serializer; break;
+                case ProtocolType.WebsocketRfc6544Binary:
+                case ProtocolType.WebsocketV76Base64: deserializer = new WebSocketFraming(_protocol, serializer); break;
             }
 
             if (isAutoSelection)
@@ -87,6 +89,14 @@ namespace PlayerIOClient.Internal
                         }
                     }
                     buffer = message.SerializedCache_Binary;
+                    break;
+                case ProtocolType.WebsocketRfc6544Binary:
+                case ProtocolType.WebsocketV76Base64:
+                    using (PositionalStream positionalStream = new PositionalStream())
+                    {
+                        serializer.Serialize(message, positionalStream);
+                        buffer = new Message.Buffer(WebSocketFraming.Frame(ProtocolType, positionalStream.GetBytes()));
+                    }
                     break;
                 case ProtocolType.Auto:
                     throw new Exception("You can't send from a connection with Auto Protocol. First set the protcol to the desired type.");
@@ -146,7 +156,8 @@ namespace PlayerIOClient.Internal
                 if (httpRequest.Headers.TryGetValue("upgrade", out upgrade) && String.Compare(upgrade, "websocket", true) == 0)
                 {
                     using (MemoryStream memoryStream = new MemoryStream(2048))
-                    using (StreamWriter writer = new StreamWriter(memoryStream, Encoding.UTF8))
+                    // No byte-order mark and CRLF line ends, as the handshake's HTTP needs.
+                    using (StreamWriter writer = new StreamWriter(memoryStream, new UTF8Encoding(false)) { NewLine = "\r\n" })
                     {
                         Dictionary<string, string> headers = httpRequest.Headers;
 

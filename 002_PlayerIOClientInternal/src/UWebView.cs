@@ -232,8 +232,13 @@ namespace PlayerIOClient.Internal
 
             protected override void Cleanup()
             {
-                webView.Call("Cleanup");
-                // Clearing the proxy makes later Navigate and UpdateDisplay calls do nothing.
+                // The receiver is destroyed only at the end of the frame, so a second Dispose in the
+                // same frame comes here again.
+                if (webView != null)
+                {
+                    webView.Call("Cleanup");
+                }
+                // Clearing the proxy makes later Navigate, UpdateDisplay and Cleanup calls do nothing.
                 webView = null;
             }
 

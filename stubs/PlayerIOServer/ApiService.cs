@@ -100,6 +100,12 @@ namespace PlayerIOServer
                             log("API Authenticate " + user);
                             return frame(token, new ApiChannel.Dnet_PlayerAuthenticationResult { Token = token, UserId = user });
                         }
+                    case "50":
+                        {
+                            var args = read<ApiChannel.Dnet_WriteErrorRequest>(request.Body);
+                            log("API WriteError " + args.Source + ": " + args.Error);
+                            return frame(null, new ApiChannel.Dnet_WriteErrorResult());
+                        }
                     case "27":
                         {
                             var args = read<ApiChannel.Dnet_CreateJoinRoomRequest>(request.Body);
